@@ -1,0 +1,27 @@
+namespace Domain
+{
+
+    /// <summary>
+    /// The condition an achievement tracks.
+    /// </summary>
+    public enum AchievementType
+    {
+        Assets,
+        HighestLevel,
+        Construct,
+        Demolish,
+        BlueprintByGroupType,
+        BlueprintHighestEvLevel,
+        CollectAllBlueprintByGroupType,
+        AdviserByGroupType,
+        AdviserHighestEvLevel,
+        Totem,
+        Carnival,
+        MiniGame,
+        PeopleTapping,
+        Chapter,
+        ClearChapterInTime,
+        Social
+    }
+
+}

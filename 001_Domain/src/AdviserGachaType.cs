@@ -1,0 +1,12 @@
+namespace Domain
+{
+
+    /// <summary>
+    /// Adviser gacha kinds; only Basic so far.
+    /// </summary>
+    public enum AdviserGachaType
+    {
+        Basic
+    }
+
+}

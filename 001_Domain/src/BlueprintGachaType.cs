@@ -1,0 +1,16 @@
+namespace Domain
+{
+
+    /// <summary>
+    /// The source a blueprint gacha draw comes from.
+    /// </summary>
+    public enum BlueprintGachaType
+    {
+        Basic,
+
+        Special,
+
+        Shop
+    }
+
+}

@@ -1,0 +1,13 @@
+namespace Domain
+{
+
+    /// <summary>
+    /// How far a building upgrade steps at a time.
+    /// </summary>
+    public enum BuildingUpgradeUnitType
+    {
+        One,
+        BigLevel
+    }
+
+}

@@ -1,0 +1,16 @@
+namespace Domain
+{
+
+    /// <summary>
+    /// Admin access levels, with None for ordinary players.
+    /// </summary>
+    public enum GmLevel
+    {
+        None,
+        Monitor,
+        GameManager,
+        Developer,
+        Administrator,
+    }
+
+}

@@ -1,0 +1,18 @@
+using UnityEngine;
+using Mivorio;
+using Bcl.Json;
+
+namespace Mivorio {
+	/// <summary>
+	/// Center is 0, so an unset anchor defaults to center.
+	/// </summary>
+	public enum UiDialogAnchor {
+		Center,
+		Left,
+		LeftTop,
+		LeftBottom,
+		Right,
+		RightTop,
+		RightBottom
+	}
+}

@@ -1,0 +1,14 @@
+namespace Spine
+{
+	/// <summary>
+	/// Members are unnumbered: Region is 0 and reordering changes their integers.
+	/// </summary>
+	public enum AttachmentType
+	{
+		Region,
+		Boundingbox,
+		Mesh,
+		Linkedmesh,
+		Path
+	}
+}
