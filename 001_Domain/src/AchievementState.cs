@@ -7,6 +7,7 @@ namespace Domain
     public enum AchievementState
     {
         Normal,
+        NotYet = Normal,
 
         /// 완료펑펑
         Completed,

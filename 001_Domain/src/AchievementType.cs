@@ -7,6 +7,7 @@ namespace Domain
     public enum AchievementType
     {
         Assets,
+        GoldAmount = Assets,
         HighestLevel,
         Construct,
         Demolish,

@@ -7,6 +7,7 @@ namespace Domain
     public enum BlueprintGachaType
     {
         Basic,
+        Normal = Basic,
 
         Special,
 

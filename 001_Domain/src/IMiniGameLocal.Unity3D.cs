@@ -8,7 +8,7 @@ namespace Domain
     using IActorRef = Akka.Interfaced.IRequestTarget;
     // Proxy
 
-    public class MiniGameLocalRef : InterfacedActorRef, IMiniGameLocal
+    public class MiniGameLocalRef : InterfacedActorRef, IMiniGameLocal, IMiniGameLocal_NoReply
     {
         /// <summary>
         /// The type reported here must match the IMiniGameLocal_PayloadTable key, because each

@@ -7,7 +7,7 @@ namespace Domain
     using IActorRef = Akka.Interfaced.IRequestTarget;
     // Proxy
 
-    public class MiniGameManagerRef : InterfacedActorRef, IMiniGameManager
+    public class MiniGameManagerRef : InterfacedActorRef, IMiniGameManager, IMiniGameManager_NoReply
     {
         /// <summary>
         /// The type reported here must match the key of IMiniGameManager_PayloadTable and every

@@ -155,7 +155,7 @@ namespace Domain
     }
     // Proxy
 
-    public class SocialBindingRef : InterfacedActorRef, ISocialBinding
+    public class SocialBindingRef : InterfacedActorRef, ISocialBinding, ISocialBinding_NoReply
     {
         /// <summary>
         /// This type must match the ISocialBinding_PayloadTable key and each payload's

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using ProtoBuf;
+using ProtoBuf.Meta;
 
 namespace Domain
 {
@@ -57,5 +59,14 @@ namespace Domain
 
         [ProtoMember(3)]
 		public List<MiniGameRanker> RankerList { get; set; }
+
+        /// <summary>
+        /// Fills this snapshot from its protobuf bytes.
+        /// </summary>
+        public void Decode(byte[] data, TypeModel model)
+        {
+            RankerList = null;
+            model.Deserialize(new MemoryStream(data), this, typeof(MiniGameRankData));
+        }
     }
 }

@@ -7,37 +7,9 @@ using System.IO;
 using System.Linq;
 using System.Numerics;
 using System.Runtime.Serialization;
-using TemplateTable;
 
 namespace Domain
 {
-    public interface IUserContext
-    {
-        TrackableUcUser User { get; set; }
-        TrackableUcPlayTown PlayTown { get; set; }
-        TrackableDictionary<int, UcPlaySite> PlaySites { get; set; }
-        TrackableDictionary<int, UcPlayBuilding> PlayBuildings { get; set; }
-        TrackableDictionary<int, UcTownRoute> TownRoutes { get; set; }
-        TrackableDictionary<int, UcTownStat> TownStats { get; set; }
-        TrackableDictionary<int, UcBuildingStat> BuildingStats { get; set; }
-        TrackableDictionary<int, UcAdviserStat> AdviserStats { get; set; }
-        TrackableDictionary<int, UcAssignedAdviser> AssignedAdvisers { get; set; }
-        TrackableDictionary<long, UcBuff> Buffs { get; set; }
-        TrackableUcTownQuest TownQuest { get; set; }
-        TrackableUcQuestMission TownQuestMission { get; set; }
-        TrackableUcTimeQuest TimeQuest { get; set; }
-        TrackableUcQuestMission TimeQuestMission0 { get; set; }
-        TrackableUcQuestMission TimeQuestMission1 { get; set; }
-        TrackableUcQuestMission TimeQuestMission2 { get; set; }
-        TrackableDictionary<int, UcAchievement> Achievements { get; set; }
-        TrackableDictionary<int, UcPurchasedShopProductCount> PurchasedShopProductCounts { get; set; }
-        TrackableDictionary<int, UcTownAlbum> TownAlbums { get; set; }
-        TrackableDictionary<int, UcMiniGameScore> MiniGameScores { get; set; }
-        TrackableDictionary<int, UcUserValue> UserValues { get; set; }
-        TrackableDictionary<long, UcGift> Gifts { get; set; }
-        TrackableDictionary<int, UcTimeValue> TimeValues { get; set; }
-    }
-
     [ProtoContract]
     public partial class TrackableUserContext : IUserContext, ITrackableContainer<IUserContext>
     {
@@ -2495,7 +2467,7 @@ namespace Domain
                 User.TotalShopBlueprintBuy++;
             }
 
-            if (data.Category == ShopCategoryType.Promotion && !string.IsNullOrEmpty(data.IapProductId))
+            if (data.Category == ShopCategoryType.Special && !string.IsNullOrEmpty(data.IapProductId))
             {
                 User.TotalShopPromotionBuy++;
             }

@@ -1,9 +1,6 @@
 using System;
 using System.Numerics;
 using ProtoBuf;
-using TemplateDataStorage;
-using Domain.DataObjects.Achievement;
-using Extension;
 
 namespace Domain
 {

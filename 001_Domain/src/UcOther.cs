@@ -1,7 +1,6 @@
 using System;
 using System.Numerics;
 using ProtoBuf;
-using Extension;
 
 namespace Domain
 {

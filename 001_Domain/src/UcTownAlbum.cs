@@ -1,4 +1,3 @@
-using Extension;
 using ProtoBuf;
 using ProtoBuf.Meta;
 using System;

@@ -1,5 +1,4 @@
 using Domain;
-using Domain.DataEntity;
 using TrackableData;
 
 namespace Domain

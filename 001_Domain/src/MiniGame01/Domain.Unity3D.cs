@@ -270,6 +270,7 @@ namespace Domain
 		Doing,
 		Rewarding,
 		End,
+		None = Assigning,
 	}
 
 	public enum PriceType
@@ -286,13 +287,6 @@ namespace Domain
 		GooglePlay,
 		AppleAppStore,
 		Fake,
-	}
-
-	public enum BlueprintGachaType
-	{
-		Basic,
-		Special,
-		Gem,
 	}
 
 	public enum TownPeopleRole
@@ -322,6 +316,7 @@ namespace Domain
 		None,
 		Shoot,
 		Reject,
+		NotShoot = Reject,
 	}
 
 	/// <summary>
@@ -391,6 +386,7 @@ namespace Domain
 		MiniGame,
 		TownManagement,
 		Finished,
+		Arrow0 = Upgrade,
 	}
 
 	public enum SocialBindType
@@ -456,6 +452,7 @@ namespace Domain
 		GreaterThan,
 		Add,
 		Set,
+		Max = GreaterThan,
 	}
 
 	/// <summary>
