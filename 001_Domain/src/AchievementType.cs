@@ -8,6 +8,7 @@ namespace Domain
     {
         Assets,
         GoldAmount = Assets,
+        Gold = Assets,
         HighestLevel,
         Construct,
         Demolish,

@@ -9,5 +9,6 @@ namespace Domain
         Town,
         Building,
         BuildingGroupType,
+        BuildingGroup = BuildingGroupType,
     }
 }

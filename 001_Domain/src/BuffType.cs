@@ -7,7 +7,15 @@ namespace Domain
     {
         ProceedsBonus, //수익 보너스
         ProceedsBonusBySite, //자리별 수익 보너스
+        Proceeds = ProceedsBonusBySite,
+        AddProceeds = ProceedsBonusBySite,
+        CircleChangeProceeds = ProceedsBonusBySite,
         ProductTimeReduce, //수확 시간 감소
-        UpgradeCostDiscount //업그레이드 비용 할인
+        Time = ProductTimeReduce,
+        CircleChangeProductTime = ProductTimeReduce,
+        UpgradeCostDiscount, //업그레이드 비용 할인
+        DecreaseUpgradeCost = UpgradeCostDiscount,
+        AddProceedsWithLoseMiniGameChance,
+        DecreaseRescueCost,
     }
 }

@@ -7,7 +7,12 @@ namespace Domain
     public enum BuildingUpgradeUnitType
     {
         One,
-        BigLevel
+        Level01 = One,
+        Upgrade = One,
+        BigLevel,
+        Level25 = BigLevel,
+        TargetLevel = BigLevel,
+        Count = BigLevel,
     }
 
 }

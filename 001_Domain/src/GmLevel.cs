@@ -9,8 +9,10 @@ namespace Domain
         None,
         Monitor,
         GameManager,
+        GameMaster = GameManager,
         Developer,
         Administrator,
+        Distributor,
     }
 
 }

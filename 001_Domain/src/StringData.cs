@@ -8,6 +8,7 @@ namespace Domain
     /// </summary>
     [ProtoContract]
     [ProtoInclude(1, typeof(GameStringData))]
+    [ProtoInclude(6, typeof(GameClientStringData))]
     public class StringData : IGameTableData<string>
     {
         #region Properties

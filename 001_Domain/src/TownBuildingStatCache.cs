@@ -11,7 +11,7 @@ namespace Domain
 	{
 		TownBuildingDataTable _table;
 		static Dictionary<int, List<BigInteger>>[] _baseProceedCache;
-		static Dictionary<int, List<BigInteger>> _proceedsCaches;
+		static Dictionary<int, List<BigInteger>>[] _proceedsCaches;
 
 		#region Initialize
 		public TownBuildingStatCache(TownBuildingDataTable table)
@@ -23,7 +23,7 @@ namespace Domain
 			{
 				_baseProceedCache[i] = new Dictionary<int, List<BigInteger>>();
 			}
-			_proceedsCaches = new Dictionary<int, List<BigInteger>>();
+			_proceedsCaches = System.Array.ConvertAll(_baseProceedCache, c => new Dictionary<int, List<BigInteger>>());
 		}
 		#endregion
 
@@ -87,22 +87,21 @@ namespace Domain
 		}
 
 		/// <summary>
-		/// Cumulative income per building, keyed by id only, not by grade. The first grade that
-		/// fills a level fixes it for every grade.
+		/// Cumulative income per building, one table per evolution grade like the base income.
 		/// </summary>
 		public void PrecalcProceeds(TownBuildingData data, int level, int evGrade)
 		{
 			lock (_proceedsCaches)
 			{
-				if (_proceedsCaches.ContainsKey(data.Id) == false)
+				if (_proceedsCaches[evGrade].ContainsKey(data.Id) == false)
 				{
-					_proceedsCaches[data.Id] = new List<BigInteger> { 0 };
+					_proceedsCaches[evGrade][data.Id] = new List<BigInteger> { 0 };
 				}
 			}
 
 			PrecalcBaseProceeds(data, level, evGrade);
 			// Read outside the outer lock. The list itself is locked while it grows.
-			List<BigInteger> caches = _proceedsCaches[data.Id];
+			List<BigInteger> caches = _proceedsCaches[evGrade][data.Id];
 			lock (caches)
 			{
 				if (caches.Count <= level)
@@ -149,7 +148,7 @@ namespace Domain
 			}
 
 			PrecalcProceeds(data, level, evGrade);
-			return _proceedsCaches[data.Id][level];
+			return _proceedsCaches[evGrade][data.Id][level];
 		}
 	}
 }

@@ -18,6 +18,10 @@ namespace Domain
 			PapaFairyCutSpace = 2,
 			PapaFairyCutUnderwater = 3,
 			MamaFairyCut = 4,
+			Ma = 5,
+			Adviser = 6,
+			Carnival = 7,
+			Narration = 8,
 		}
 
 		[ProtoMember(1)]

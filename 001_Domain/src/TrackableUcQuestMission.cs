@@ -171,8 +171,8 @@ namespace Domain
 				this.DeltaValue = 0;
 				this.GoalValue = 0;
 
-				this.DeltaGold = BigInteger.Zero;
-				this.GoalGold = BigInteger.Zero;
+				this.DataId = 0;
+				this.Index = 0;
 			}
 		}
 

@@ -1500,7 +1500,7 @@ namespace Domain
         {
             if (PlayBuildings[0].Level <= GameConst.Data.StartBuildingProceedsLimitLevel)
                 return GameConst.Data.BuildingProceedsCycleCount;
-            return GameConst.Data.BuildingProceedsCycleCount + (PlayBuildings[0].Level - GameConst.Data.BuildingProceedsCycleCount);
+            return GameConst.Data.BuildingProceedsCycleCount + (PlayBuildings[0].Level - GameConst.Data.StartBuildingProceedsLimitLevel);
         }
 
         public void AddPlayBuilding(int siteIndex, int dataId)
@@ -2784,7 +2784,7 @@ namespace Domain
                 if (mission.IsComplete)
                     ThrowResultException(ResultCode.InvalidRequest);
 
-                var missionData = QuestData.Table.GetMissionData(TimeQuest.DataId, index);
+                var missionData = QuestData.Table.GetMissionData(TimeQuest.DataId, mission.Index);
                 if (missionData.CompletionGem > 0 && !DecGem(missionData.CompletionGem))
                     ThrowResultException(ResultCode.NotEnoughGem);
 

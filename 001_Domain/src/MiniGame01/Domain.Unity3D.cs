@@ -45,15 +45,22 @@ namespace Domain.MiniGame01
 		Bomb,
 		Fruit,
 		SpoiledFruit,
+		FruitGoal,
+		FruitGoalMissing,
 	}
 
 	public enum ProductType
 	{
 		Time,
+		TimeReward = Time,
 		Score,
+		CoinReward = Score,
 		Gem,
+		DiaReward = Gem,
 		BasicTicket,
+		BasicTicketReward = BasicTicket,
 		SpecialTicket,
+		SpecialTicketReward = SpecialTicket,
 	}
 }
 
@@ -171,9 +178,14 @@ namespace Domain
 		/// the runtime picks for the shared value, so logs should not rely on the printed name.
 		/// </summary>
 		Ignore = Ok,
+		Success = Ok,
 		ArgumentError,
+		InvalidArgument = ArgumentError,
 		InternalError,
 		InvalidRequest,
+		AlreadyProcessedRequest,
+		ContentsOutOfDate,
+		Unknown,
 		/// <summary>
 		/// Codes are grouped in numbered blocks (login from 10, user creation at 30, resource and
 		/// purchase failures from 40); new codes belong at the end of their block so existing
@@ -184,10 +196,17 @@ namespace Domain
 		LoginAlreadyLoginedError,
 		ConnectionClosed,
 		DuplicatedLogin,
+		UseOtherSide = DuplicatedLogin,
 		SocialBindingChanged,
+		UseLimitation,
+		UseAdmin,
 		UserNeedToBeCreated = 30,
+		UserNotExist = UserNeedToBeCreated,
 		NotEnoughGold = 40,
+		NotEnoughMoney = NotEnoughGold,
+		E_COST = NotEnoughGold,
 		NotEnoughGem,
+		Gem = NotEnoughGem,
 		NotEnoughPoint,
 		NotEnoughBasicTicket,
 		NotEnoughSpecialTicket,
@@ -206,6 +225,7 @@ namespace Domain
 		UserNameTooShort,
 		UserNameTooLong,
 		ForbiddenCharacters,
+		BadPlayerName = ForbiddenCharacters,
 		DuplicatedReceipt,
 		BillingMaintenance,
 		IapUnknownPurchase,
@@ -214,6 +234,8 @@ namespace Domain
 		IapConsumedPurchase,
 		IapInvalidReceipt,
 		IapPosssibleHack,
+		GemPurchasedByteLimit,
+		UsdUnexpectedValue,
 	}
 
 	public enum ShopCategoryType
@@ -230,6 +252,7 @@ namespace Domain
 		Construct,
 		Demolish,
 		FixedGold,
+		Gold = FixedGold,
 		PercentGold,
 		HighestLevel,
 		SomeLevel,
@@ -250,14 +273,23 @@ namespace Domain
 		Carnival,
 		Social,
 		MiniGame,
+		MiniGameRoundCountInOneDay = MiniGame,
 		MiniGameScore,
 		ConstructRandom,
+		DestroyTown = ConstructRandom,
 		AdviserTalkingRandom,
+		GetTownPeople = AdviserTalkingRandom,
 		AdviserCorrectAnswerRandom,
+		UpgradeTownPeople = AdviserCorrectAnswerRandom,
 		TotalLevel,
 		GameTimeUse,
 		CarnivalGrade,
 		Shop,
+		SPECKPOT = Shop,
+		Equip,
+		EquipStep,
+		MaxPlaceEquip,
+		ViewGachaEquipment,
 	}
 
 	/// <summary>
@@ -266,19 +298,31 @@ namespace Domain
 	public enum QuestState
 	{
 		Assigning,
+		Ready = Assigning,
 		Accepting,
+		New = Accepting,
+		Wait = Accepting,
 		Doing,
+		Progress = Doing,
+		Playing = Doing,
 		Rewarding,
+		Complete = Rewarding,
+		Reward = Rewarding,
+		InReward = Rewarding,
 		End,
+		Clear = End,
 		None = Assigning,
 	}
 
 	public enum PriceType
 	{
 		None,
+		Free = None,
+		Unknown = None,
 		Cash,
 		Gem,
 		Point,
+		Cost = Point,
 	}
 
 	public enum IapStore
@@ -292,16 +336,23 @@ namespace Domain
 	public enum TownPeopleRole
 	{
 		Villager,
+		Visitor = Villager,
 		Adviser,
+		Activity = Adviser,
+		AffectionAdviser = Adviser,
 		Leader,
+		Common = Leader,
 		Parader,
+		SpecialSite,
 	}
 
 	public enum TownPeopleGradeType
 	{
 		Normal,
 		Rare,
+		Uncommon = Rare,
 		Legendary,
+		Legend = Legendary,
 	}
 
 	public enum TownBuildingGradeType
@@ -309,12 +360,16 @@ namespace Domain
 		Normal,
 		Rare,
 		Legendary,
+		Legend = Legendary,
 	}
 
 	public enum TownPhotoState
 	{
 		None,
+		Vacant = None,
+		Stop = None,
 		Shoot,
+		Shot = Shoot,
 		Reject,
 		NotShoot = Reject,
 	}
@@ -328,7 +383,9 @@ namespace Domain
 	{
 		None = 0x00,
 		HelloTalk = 0x01,
+		Hello = HelloTalk,
 		ByeTalk = 0x02,
+		Bye = ByeTalk,
 	}
 
 	public enum TownBuildingGroupType
@@ -354,6 +411,8 @@ namespace Domain
 		/// None is pinned at 99 so new groups can be added after Entertainment without shifting it.
 		/// </summary>
 		None = 99,
+		All = None,
+		Error = None,
 	}
 
 	/// <summary>
@@ -364,28 +423,72 @@ namespace Domain
 	{
 		Nickname,
 		Basecamp,
+		BasecampWait = Basecamp,
 		Site,
+		SiteWait = Site,
 		Building,
+		BuildingWait = Building,
 		Harvest,
+		HarvestWait = Harvest,
 		Upgrade,
+		UpgradeWait = Upgrade,
+		UpgradePlayBuilding = Upgrade,
+		_5 = Upgrade,
 		Efficiency,
+		EfficiencyWait = Efficiency,
+		House_03_amazement = Efficiency,
 		Adviser,
+		AdviserWait = Adviser,
+		FortressUpgrade = Adviser,
 		Demolish,
+		DemolishWait = Demolish,
+		NewbieReward_Shop = Demolish,
+		_8 = Demolish,
 		TownRelocationCondition,
+		TownRelocationConditionWait = TownRelocationCondition,
+		QuestPanelClick = TownRelocationCondition,
 		TownRelocation,
+		TownRelocationWait = TownRelocation,
 		Photo,
+		PhotoWait = Photo,
+		PhotographerPhoto = Photo,
+		PhotographerEnd = Photo,
 		AdviserCall,
+		AdviserCallWait = AdviserCall,
+		AdviserGacha = AdviserCall,
 		TownQuest,
+		TownQuestWait = TownQuest,
+		Town_Appeared = TownQuest,
+		Town_Assigned = TownQuest,
 		TownQuestReward,
+		TownQuestRewardWait = TownQuestReward,
 		BlueprintGacha,
+		BlueprintGachaWait = BlueprintGacha,
+		BlueprintGachaReady = BlueprintGacha,
+		BlueprintGachaIng = BlueprintGacha,
+		BlueprintGachaComplete = BlueprintGacha,
 		Album,
+		AlbumWait = Album,
+		TpBattle = Album,
 		SpecialSite,
+		SpecialSiteWait = SpecialSite,
+		_17 = SpecialSite,
 		Carnival,
+		CarnivalWait = Carnival,
+		CarnivalStart = Carnival,
+		Town_Carnival = Carnival,
+		_18 = Carnival,
 		Totem,
+		TotemWait = Totem,
 		TimeQuest,
+		TimeQuestWait = TimeQuest,
 		MiniGame,
+		MiniGameWait = MiniGame,
 		TownManagement,
+		TownManagementWait = TownManagement,
 		Finished,
+		Completed = Finished,
+		LoginView,
 		Arrow0 = Upgrade,
 	}
 
@@ -393,7 +496,11 @@ namespace Domain
 	{
 		None,
 		GooglePlayGame,
+		GooglePlay = GooglePlayGame,
+		Google = GooglePlayGame,
+		GoggleGames = GooglePlayGame,
 		AppleGameCenter,
+		GameCenter = AppleGameCenter,
 		Facebook,
 	}
 
@@ -401,7 +508,9 @@ namespace Domain
 	{
 		None,
 		DuplicatedLogin,
+		OtherSide = DuplicatedLogin,
 		SocialBindingChanged,
+		Admin,
 	}
 
 	public enum WayPointType
@@ -409,20 +518,33 @@ namespace Domain
 		None,
 		Path,
 		Object,
+		Site = Object,
+		Event = Object,
 	}
 
 	public enum WayPointPathType
 	{
 		None,
 		LeaderPath,
+		Leader = LeaderPath,
+		Event = LeaderPath,
 		PeopleGate,
+		Gate = PeopleGate,
+		Exit = PeopleGate,
 		PeoplePath,
+		Normal = PeoplePath,
+		Common = PeoplePath,
+		AffectionAdviser = PeoplePath,
 		VehicleGate,
+		Vehicle = VehicleGate,
+		VehicleExit = VehicleGate,
 		VehiclePath,
 		AnimalPath,
 		ParadeStart,
 		ParadePath,
+		Carnival = ParadePath,
 		ParadeEnd,
+		Propaganda,
 	}
 
 	public enum WayPointObjectType
@@ -430,7 +552,10 @@ namespace Domain
 		None,
 		Static,
 		SiteOrBuilding,
+		Site = SiteOrBuilding,
+		TownBuilding = SiteOrBuilding,
 		Unit,
+		Person = Unit,
 		Totem,
 		MiniGame,
 	}
@@ -713,16 +838,27 @@ namespace Domain
 	{
 		English,
 		Korean,
+		Ko = Korean,
+		KoKr = Korean,
 		Spanish,
+		Spain = Spanish,
 		French,
+		France = French,
 		Italian,
+		Italy = Italian,
 		Portuguese,
+		Portugal = Portuguese,
 		Turkish,
 		Indonesian,
+		Indonesia = Indonesian,
 		Russian,
+		Russia = Russian,
 		ChineseSimplified,
+		ChinaZhCN = ChineseSimplified,
 		ChineseTraditional,
+		ChinaZhTW = ChineseTraditional,
 		Japanese,
+		Japan = Japanese,
 	}
 
 	public enum LeaderBoardType
@@ -811,6 +947,7 @@ namespace Domain
 		HarvestPlayBuilding,
 		UpdateTimeQuest,
 		BuyShopProduct,
+		BuyShopItem = BuyShopProduct,
 		BuyShopProductWithReceipt,
 		UpdateShopAdviser,
 		RefreshShopAdviser,

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Bcl.Json;
 
 namespace Mivorio {
 	/// <summary>

@@ -38,6 +38,7 @@ namespace Mivorio
         public enum Type
         {
             BlackHole,
+            VisualGravity = BlackHole,
             ZeroGravity
         }
         

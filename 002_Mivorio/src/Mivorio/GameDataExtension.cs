@@ -3,7 +3,6 @@ using System.Linq;
 using System.Numerics;
 using System.Text;
 using Domain;
-using TemplateTable;
 using UnityEngine;
 
 namespace Mivorio

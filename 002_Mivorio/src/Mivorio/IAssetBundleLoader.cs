@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using System;
-using BestHTTP;
 using ICSharpCode.SharpZipLib.Zip;
 #if UNITY_ANDROID || UNITY_IOS
 using BestHTTP.Extensions;

@@ -3,20 +3,14 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Domain;
-using Domain.Unity3D;
 using System.Text;
-using HugeTower.UI;
-using Soomla;
-using TemplateTable;
 using Akka.Interfaced;
-using Battle;
 using UnityEngine;
 using DG.Tweening;
 using UnityEngine.Purchasing;
 using UnityEngine.Purchasing.MiniJSON;
 using UnityEngine.UI;
 using TrackableData;
-using Fashion3D;
 
 namespace Mivorio
 {

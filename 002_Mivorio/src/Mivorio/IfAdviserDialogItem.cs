@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Domain;
 using DG.Tweening;
-using TemplateTable;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

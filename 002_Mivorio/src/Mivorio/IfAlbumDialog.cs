@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System.Collections.Generic;
 using Domain;
 using DG.Tweening;
-using Selriza;
 
 namespace Mivorio
 {

@@ -1,6 +1,5 @@
 using Domain;
 using DG.Tweening;
-using Domain.TP;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

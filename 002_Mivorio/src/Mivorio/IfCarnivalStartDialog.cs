@@ -1,5 +1,4 @@
 using UnityEngine;
-using Valtetec;
 
 namespace Mivorio {
 	/// <summary>

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System.Collections;
 using UnityEngine.EventSystems;
 using DG.Tweening;
-using Valtetec;
 
 namespace Mivorio
 {

@@ -116,6 +116,7 @@ namespace Mivorio
 		public enum QuestionResult
 		{
 			Yes,
+			OK = Yes,
 			No,
 		}
 		public delegate void QuestionResultDelegate(QuestionResult result);

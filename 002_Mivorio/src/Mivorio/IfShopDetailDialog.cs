@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Domain;
-using GameData;
 using UnityEngine;
 using UnityEngine.UI;
 

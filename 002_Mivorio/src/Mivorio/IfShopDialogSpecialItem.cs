@@ -79,7 +79,7 @@ namespace Mivorio
             var param = new IfShopDetailDialog.Param { DataId = _data.Id };
             // Packages that include a town get the dedicated package detail layout; everything
             // else uses the generic detail dialog.
-            var prefabPath = _data.Category == ShopCategoryType.Package && _data.TownDataId != 0 ?
+            var prefabPath = _data.Category == ShopCategoryType.Special && _data.TownDataId != 0 ?
                 "Prefab/Ui/ShopDetailPackageDialog" :
                 "Prefab/Ui/ShopDetailDialog"; 
             var dialogHandle = G.UiManager.ShowModalPrefab(prefabPath, UiManager.ModalOption.BlackCurtain, param);

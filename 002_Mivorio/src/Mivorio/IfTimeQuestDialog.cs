@@ -3,7 +3,6 @@ using Domain;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using TemplateTable;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,7 +2,6 @@ using Akka.Interfaced;
 using Domain;
 using System;
 using System.Collections;
-using TemplateTable;
 using UnityEngine;
 using UnityEngine.UI;
 

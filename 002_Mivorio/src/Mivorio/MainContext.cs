@@ -4,7 +4,6 @@ using System.Numerics;
 using System.Collections.Generic;
 using System.Linq;
 using Domain;
-using TemplateTable;
 using TrackableData;
 
 namespace Mivorio

@@ -1,7 +1,7 @@
 using DG.Tweening;
 using Domain;
 using Domain.MiniGame01;
-using MainContext;
+using static Mivorio.MainContext;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -199,7 +199,7 @@ namespace Mivorio
                 if (Config.CalcNextTiemItemSpawnTime(_lastTimeItemSpawnTime) <= ElapsedTime)
                 {
                     _lastTimeItemSpawnTime = ElapsedTime;
-                    itemType = ItemType.BlueberryTimeCrush;
+                    itemType = ItemType.Time;
                 }
 
                 SpawnItem(itemType);

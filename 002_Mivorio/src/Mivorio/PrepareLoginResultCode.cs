@@ -1,6 +1,5 @@
 using UnityEngine;
 using Mivorio;
-using Bcl.Json;
 using ICSharpCode.SharpZipLib.Zip;
 
 namespace Mivorio

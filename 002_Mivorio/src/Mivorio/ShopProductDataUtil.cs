@@ -162,7 +162,7 @@ namespace Mivorio
         /// </summary>
         public static int GetShopPeriodicProductRemainCount()
         {
-            var datas = ShopProductData.Table.GetDataByCategory(ShopCategoryType.Period);
+            var datas = ShopProductData.Table.GetDataByCategory(ShopCategoryType.Normal);
             // Higher RecommendOrder comes first; fewer than five items is fine.
             var topOrderShopProductDataIds = datas.OrderByDescending(d => d.RecommendOrder).Take(5).Select(d => d.Id).ToList();
 

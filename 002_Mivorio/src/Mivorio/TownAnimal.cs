@@ -1,7 +1,6 @@
 using Domain;
 using System.Collections;
 using System.Collections.Generic;
-using TemplateTable;
 using UnityEngine;
 
 namespace Mivorio

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using DG.Tweening;
 using Domain;
-using TemplateTable;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

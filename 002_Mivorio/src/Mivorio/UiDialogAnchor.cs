@@ -1,6 +1,5 @@
 using UnityEngine;
 using Mivorio;
-using Bcl.Json;
 
 namespace Mivorio {
 	/// <summary>

@@ -4,7 +4,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using DG.Tweening;
-using DG.Tweening.Plugins.Options;
 
 
 namespace Mivorio

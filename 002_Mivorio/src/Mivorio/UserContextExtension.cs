@@ -1,6 +1,5 @@
 using System.Numerics;
 using Domain;
-using TemplateTable;
 
 namespace Mivorio
 {

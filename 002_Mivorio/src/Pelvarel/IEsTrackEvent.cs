@@ -1,4 +1,3 @@
-using Domain.Unity3D.GameEvent;
 
 namespace Pelvarel {
 	public interface IEsTrackEvent : IExternalService {

@@ -1,0 +1,53 @@
+// Stand-in for Google Play Games (GooglePlayGames): there is no Play Games service, so sign-in answers "not signed in" through its callback.
+using System;
+
+namespace GooglePlayGames.BasicApi
+{
+    public struct PlayGamesClientConfiguration
+    {
+        public class Builder
+        {
+            public PlayGamesClientConfiguration Build()
+            {
+                return new PlayGamesClientConfiguration();
+            }
+        }
+    }
+}
+
+namespace GooglePlayGames.OurUtils
+{
+    public static class Logger
+    {
+        public static bool DebugLogEnabled { get; set; }
+        public static bool WarningLogEnabled { get; set; }
+    }
+}
+
+namespace GooglePlayGames
+{
+    using GooglePlayGames.BasicApi;
+
+    public class PlayGamesPlatform
+    {
+        public static PlayGamesPlatform Instance { get; } = new PlayGamesPlatform();
+
+        public static void InitializeInstance(PlayGamesClientConfiguration configuration)
+        {
+        }
+
+        public static PlayGamesPlatform Activate()
+        {
+            return Instance;
+        }
+
+        public void Authenticate(Action<bool> callback, bool silent)
+        {
+            callback?.Invoke(false);
+        }
+
+        public void SignOut()
+        {
+        }
+    }
+}
