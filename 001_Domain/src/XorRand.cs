@@ -62,6 +62,8 @@ namespace Domain
             return (decimal)Static.NextDouble() < probability;
         }
 
+        public static int StaticValue { get { return (int)(Static.Next() >> 1); } }
+
         internal static XorRand OrStatic(XorRand rand)
         {
             return rand ?? Static;

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Numerics;
 using Domain;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -154,7 +156,7 @@ namespace Mivorio.Tests
         {
             var user = GameData.NewUser();
             user.SkipTutorial();
-            user.IncGoldByGm(System.Numerics.BigInteger.Pow(10, 12));
+            user.IncGoldByGm(BigInteger.Pow(10, 12));
 
             user.UpgradePlayBuilding(0, BuildingUpgradeUnitType.BigLevel);
             Assert.Equal(25, user.PlayBuildings[0].Level);
@@ -291,7 +293,7 @@ namespace Mivorio.Tests
             var started = user.PlayBuildings[1].WorkStartTime;
             Assert.Equal(180, user.HarvestPlayBuilding(1, started.AddSeconds(10)));
 
-            var results = new System.Collections.Generic.List<BlueprintGachaResult>();
+            var results = new List<BlueprintGachaResult>();
             user.BuyShopProduct(Product(250200001), results);
             Assert.Equal(20, user.User.Gem);
             Assert.Equal(Tuple.Create(Tomato, 0, 1, 1), Tuple.Create(results[0].DataId, results[0].OldEvGrade, results[0].NewEvGrade, results[0].NewEvPieceCount));

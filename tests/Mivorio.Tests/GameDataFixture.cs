@@ -25,9 +25,14 @@ namespace Mivorio.Tests
             get { return _readNames.Value; }
         }
 
+        public static void EnsureLoaded()
+        {
+            GC.KeepAlive(_readNames.Value);
+        }
+
         public static TrackableUserContext NewUser()
         {
-            var loaded = ReadNames;
+            EnsureLoaded();
             var user = new TrackableUserContext { Tracker = new TrackableUserContextTracker() };
             user.SetTownSiteDataIdProvider(new MapSiteProvider());
             user.Initialize();

@@ -29,7 +29,7 @@ namespace Mivorio.Tests
         [Fact]
         public void TownsReferToRowsThatExist()
         {
-            var loaded = GameData.ReadNames;
+            GameData.EnsureLoaded();
             Assert.Equal(2, GameConst.Data.DefaultTownList.Count);
             foreach (var town in GameConst.Data.DefaultTownList.Select(id => TownData.Table.TryGet(id)))
             {
@@ -51,7 +51,7 @@ namespace Mivorio.Tests
         [Fact]
         public void KeysTheDataAndTheClientTranslateHaveText()
         {
-            var loaded = GameData.ReadNames;
+            GameData.EnsureLoaded();
             var source = Path.Combine(GameData.Folder, "..", "GameDataSource");
             var keys = Directory.GetFiles(source, "*.json")
                 .SelectMany(f => Regex.Matches(File.ReadAllText(f), @"#sb\(([^)]+)\)").Select(m => m.Groups[1].Value))

@@ -235,7 +235,7 @@ namespace Mivorio
         }
 
         // NOTICE
-        public static void DoShowAnnouncement(this PelvarelEsManager manager, string placementName, Action onSuccessCallback)
+        public static void DoShowAnnouncement(this PelvarelEsManager manager, string placementName, Action onSuccessCallback = null)
         {
             if (G.IsEditor) {
                 if (onSuccessCallback != null) {

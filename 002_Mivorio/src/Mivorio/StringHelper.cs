@@ -6,13 +6,13 @@ using System.Text.RegularExpressions;
 
 namespace Mivorio
 {
-    public class StringHelper
+    public static class StringHelper
     {
         /// <summary>
         /// Abbreviates to four significant digits. For example, 1234567 has 7 digits, so power is 2
         /// and mod is 1, which gives "1.234M".
         /// </summary>
-        public static string ConvertUnitNumberToString(BigInteger value)
+        public static string ConvertUnitNumberToString(this BigInteger value)
         {
             if (value < 1000)
             {
@@ -76,7 +76,7 @@ namespace Mivorio
             return path;
         }
 
-        public static string ConvertTimeSpanToString(TimeSpan timeSpan, bool isSimple = true, bool isShowZero = false, bool isFixDigit = false)
+        public static string ConvertTimeSpanToString(this TimeSpan timeSpan, bool isSimple = true, bool isShowZero = false, bool isFixDigit = false)
         {
             StringBuilder builder = new StringBuilder();
             // Negative spans are shown as "-" followed by the absolute value.

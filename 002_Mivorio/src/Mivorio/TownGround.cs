@@ -140,7 +140,7 @@ namespace Mivorio
 						var resPath = StringHelper.ConvertAssetPathToResourcePath(wayPoint.Object.StaticPrefabPath);
 						var go = G.ResourceManager.Instantiate(resPath, staticObjGo.transform);
 
-						if (wayPoint.Object.UnitDirection != Domain.UnitDirection.Default)
+						if (wayPoint.Object.UnitDirection != Direction.T.None)
 						{
 							CbUnit unit = null;
 							// Unit type is chosen by substring of the resource path; paths

@@ -945,7 +945,7 @@ namespace Mivorio
 					unitGo.transform.localPosition = wayPoint.Position;
 				}
 				else {
-					if (wayPoint.Object.UnitDirection != TownObjectUnitDir.None) {
+					if (wayPoint.Object.UnitDirection != Direction.T.None) {
 						townUnit.Dir = wayPoint.Object.UnitDirection;
 					}
 					_townUnitList.Add(townUnit);
@@ -1360,7 +1360,7 @@ namespace Mivorio
 					unitGo.transform.localPosition = wayPoint.Position;
 				}
 				else {
-					if (wayPoint.Object.UnitDirection != TownObjectUnitDir.None) {
+					if (wayPoint.Object.UnitDirection != Direction.T.None) {
 						townUnit.Dir = wayPoint.Object.UnitDirection;
 					}
 				}

@@ -364,7 +364,7 @@ public class PelvarelSocial : MonoBehaviour
         }
     }
 
-    public void TryUpdateAchievement(string achievementId, double progress, Action<bool> callback)
+    public void TryUpdateAchievement(string achievementId, double progress, Action<bool> callback = null)
     {
         if (!IsLoggedInGgOrGc || !_isRelease)
         {
@@ -419,7 +419,7 @@ public class PelvarelSocial : MonoBehaviour
         });
     }
 
-    public void TryUpdateLeaderboard(string leaderboardId, long score, Action<bool> callback)
+    public void TryUpdateLeaderboard(string leaderboardId, long score, Action<bool> callback = null)
     {
         if (!IsLoggedInGgOrGc || !_isRelease)
         {
