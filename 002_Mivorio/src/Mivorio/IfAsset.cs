@@ -434,7 +434,7 @@ namespace Mivorio
 			G.SoundManager.PlaySfx("Sound/Sfx/SpecialTicket");
 		}
 
-		static public void PlayRewardFx(RewardBox rewardBox, Vector3 startPos, float duration)
+		static public void PlayRewardFx(RewardBox rewardBox, Vector3 startPos, float duration = 1f)
 		{
 			// A reward can pay gold in two ways, a fixed amount and a multiple of income per
 			// second. The coin count uses their sum.

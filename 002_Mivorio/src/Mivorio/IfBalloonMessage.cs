@@ -51,7 +51,7 @@ namespace Mivorio
 			}
 		}
 
-		public void Shake(float delay)
+		public void Shake(float delay = 0f)
 		{
 			// Three pulses of 0.6 seconds each, so the sequence runs delay + 1.85 seconds.
 			DOTween.Sequence().SetTarget(transform).AppendInterval(delay)

@@ -130,10 +130,10 @@ namespace Mivorio {
 		
 		private IEnumerator ProcessBonusRewardCarnival()
 		{
-			UiManager.ShowWaitDialog(showImmediately: false);
+			UiManager.ShowWaitDialog(true);
 			var t = G.User.BonusRewardCarnival(G.MainContext.Carnival.GoalIndex, G.MainContext.Carnival.TappingCount);
 			yield return t.WaitHandle;
-			UiManager.HideWaitDialog();
+			UiManager.HideWaitDialog(true);
 			
 			// A server error is shown, but the doubled animation below still plays once the
 			// message box closes.

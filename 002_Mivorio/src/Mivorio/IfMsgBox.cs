@@ -48,7 +48,7 @@ namespace Mivorio
 			return handle;
 		}
 
-		public static UiDialogHandle ShowQuestionBox(string msg, string caption, QuestionResultDelegate callback = null, UiManager.ModalOption option = UiManager.ModalOption.None)
+		public static UiDialogHandle ShowQuestionBox(string msg, string caption = "#sb(Alert)", QuestionResultDelegate callback = null, UiManager.ModalOption option = UiManager.ModalOption.None)
 		{
 			var handle = G.UiManager.ShowModalPrefab("Prefab/Ui/MsgBoxDialog", option | UiManager.ModalOption.NoSoundEffect);
 			var msgBox = (IfMsgBox)handle.Dialog;

@@ -108,23 +108,23 @@ namespace Mivorio
 
                 // Reward types not listed below keep an empty path.
                 string giftRewardIconPath = string.Empty;
-                if (gift.Type == Reward.RewardType.Gold)
+                if (gift.Type == (byte)GiftType.Gold)
                 {
                     giftRewardIconPath = "Texture/Ui/IC_Gold";
                 }
-                else if (gift.Type == Reward.RewardType.Jewel)
+                else if (gift.Type == (byte)GiftType.Gem)
                 {
                     giftRewardIconPath = "Texture/Ui/IC_jewel";
                 }
-                else if (gift.Type == Reward.RewardType.LotteryKey)
+                else if (gift.Type == (byte)GiftType.Point)
                 {
                     giftRewardIconPath = "Texture/Ui/IC_Heart";
                 }
-                else if (gift.Type == Reward.RewardType.BasicLotteryKey)
+                else if (gift.Type == (byte)GiftType.BasicTicket)
                 {
                     giftRewardIconPath = "Texture/Ui/IC_BasicTicket";
                 }
-                else if (gift.Type == Reward.RewardType.SpecialLotteryKey)
+                else if (gift.Type == (byte)GiftType.SpecialTicket)
                 {
                     giftRewardIconPath = "Texture/Ui/IC_SpecialTicket";
                 }

@@ -97,7 +97,7 @@ namespace Mivorio
             {
                 // During the chapter 1 tutorial, plot 3 shows an alert and is not bought until the
                 // tutorial has passed the special default site step.
-                if ((int)G.UserContext.User.TutorialStep <= (int)User.TutorialStepType.TopView_Special_Default_Site &&
+                if ((int)G.UserContext.User.TutorialStep <= (int)TutorialStep.Album &&
                     G.UserContext.User.Chapter == 1 &&
                     SiteIndex == 3)
                 {

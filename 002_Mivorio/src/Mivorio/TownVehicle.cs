@@ -95,9 +95,9 @@ namespace Mivorio
 
         private void OnButtonClick()
         {
-            // Taps are ignored before the StartGame00 tutorial step, outside the play stage UI,
+            // Taps are ignored before the Nickname tutorial step, outside the play stage UI,
             // outside the interaction area and during a carnival.
-            if (G.UserContext.User.TutorialStep < TutorialStepType.StartGame00)
+            if (G.UserContext.User.TutorialStep < TutorialStep.Nickname)
             {
                 return;
             }

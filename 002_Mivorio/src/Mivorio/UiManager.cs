@@ -556,7 +556,7 @@ namespace Mivorio
         /// Only counts the request. AdjustWaitDialog must be polled for the dialog to appear. Every
         /// call needs a matching HideWaitDialog with the same flag.
         /// </summary>
-        public static void ShowWaitDialog(bool isDelayed)
+        public static void ShowWaitDialog(bool isDelayed = false)
         {
             if (isDelayed)
             {
@@ -572,7 +572,7 @@ namespace Mivorio
             }
         }
 
-        public static void HideWaitDialog(bool isDelayed)
+        public static void HideWaitDialog(bool isDelayed = false)
         {
             if (isDelayed)
             {
