@@ -182,7 +182,7 @@ namespace UnityEngine
         {
             string name = Path.GetFileName(path);
             if (type == typeof(GameObject))
-                return new GameObject(name, true);
+                return new GameObject(name, true) { _placeholder = true };
             if (typeof(Component).IsAssignableFrom(type))
                 return new GameObject(name, true).AddComponent(type);
             var asset = (Object)Activator.CreateInstance(type, true);

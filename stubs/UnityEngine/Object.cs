@@ -167,6 +167,7 @@ namespace UnityEngine
         internal Transform _transform;
         internal bool _activeSelf = true;
         internal bool _asset;
+        internal bool _placeholder;
         internal bool _dontDestroyOnLoad;
         internal bool _dying;
 

@@ -27,6 +27,10 @@ namespace UnityEngine
         public static string ProductName { get; set; } = "Mivorio";
         public static RuntimePlatform Platform { get; set; } = RuntimePlatform.Android;
 
+        // The device's view of the network: a URL that starts with a key is fetched from the key's value instead,
+        // which points the game's hosts at this machine.
+        public static Dictionary<string, string> UrlMap { get; } = new Dictionary<string, string>();
+
         // When true, Frame sleeps so that frames take deltaTime of wall time.
         public static bool RealTime { get; set; }
 
@@ -401,6 +405,13 @@ namespace UnityEngine
             {
                 clone = CopyTree(source, map);
                 clone.name = source.name + "(Clone)";
+                // A prefab that is not there, put under a UI parent, is a blank UI element.
+                if (source._placeholder && parent is RectTransform)
+                {
+                    clone.AddComponentQuiet(typeof(RectTransform));
+                    if (clone.GetComponent(typeof(UI.Image)) == null)
+                        clone.AddComponentQuiet(typeof(UI.Image));
+                }
                 if (parent != null)
                     clone._transform.SetParent(parent, worldSpace);
                 if (position.HasValue)

@@ -20,6 +20,11 @@ namespace UnityEngine
         public WWW(string url)
         {
             this.url = url;
+            foreach (var map in Player.UrlMap)
+            {
+                if (url.StartsWith(map.Key, StringComparison.Ordinal))
+                    url = map.Value + url.Substring(map.Key.Length);
+            }
             _task = Task.Run(() => Fetch(url));
         }
 
