@@ -1,7 +1,8 @@
 using System;
+using Mivorio;
 using UnityEngine;
 
-namespace Mivorio.Player
+namespace MivorioPlayer
 {
     /// <summary>
     /// What the Unity player loads for each scene, as far as the code looks it up by name: the GUI

@@ -1,0 +1,279 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Numerics;
+using Akka.Interfaced;
+using Domain;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Mivorio.Tests
+{
+    // The town's events, the mini games, the GM panel and leaving the game (J25-J36), each through
+    // the request its screen sends and what MainContext applies.
+    [Collection("Client")]
+    public class EventJobsTest
+    {
+        private static void Run(ClientSession session, IEnumerator routine)
+        {
+            var done = false;
+            session.Owner.StartCoroutine(Then(routine, () => done = true));
+            Assert.True(Player.RunUntil(() => done, 1000, 0.01f));
+        }
+
+        private static IEnumerator Then(IEnumerator routine, Action done)
+        {
+            yield return routine;
+            done();
+        }
+
+        private static GameObject Child(GameObject parent, string name, params Type[] components)
+        {
+            var child = new GameObject(name, components.Prepend(typeof(RectTransform)).ToArray());
+            child.transform.SetParent(parent.transform, false);
+            return child;
+        }
+
+        /// <summary>
+        /// The scene's GUI as far as UiManager and the message box look it up, with no scene loaded.
+        /// The box, curtain and spinner prefabs are engine assets, so the blank ones get the parts
+        /// their code finds on them.
+        /// </summary>
+        private static void BuildGuiWithMessageBox()
+        {
+            var canvas = new GameObject("GUICanvas", typeof(RectTransform), typeof(CanvasScaler));
+            canvas.transform.SetParent(new GameObject("GUI").transform);
+            foreach (var name in new[] { "Hud", "Dialog", "Block" })
+                Child(canvas, name);
+            Resources.Load<GameObject>("Prefab/Ui/DialogCurtain").AddComponent<Image>();
+            Resources.Load<GameObject>("Prefab/Ui/Common/WaitDialog").AddComponent<IfWaitDialog>();
+            var box = Resources.Load<GameObject>("Prefab/Ui/MsgBoxDialog");
+            box.AddComponent<RectTransform>();
+            box.AddComponent<IfMsgBox>();
+            Child(box, "CaptionText", typeof(TextLocalizer));
+            Child(box, "MsgText", typeof(TextLocalizer));
+            Child(Child(box, "Question"), "YesButton", typeof(Button));
+            Child(box.transform.Find("Question").gameObject, "NoButton", typeof(Button));
+            Child(Child(box, "Confirm"), "OkButton", typeof(Button));
+            new GameObject("GameScene").AddComponent<GameSceneObject>();
+            Player.Frame(0.01f);
+        }
+
+        private static string ShownMessage()
+        {
+            var handle = G.UiManager.GetLastModalHandle();
+            return handle != null && handle.Dialog is IfMsgBox ? handle.Dialog.transform.Find("MsgText").GetComponent<TextLocalizer>().TextUi.text : null;
+        }
+
+        [Fact]
+        public void J25_ReactionCountsTheTalkAndTheQuizPaysTheAnswersReward()
+        {
+            using (var session = new ClientSession())
+            {
+                var achievements = session.Record<GeAchievementUpdated>();
+                var gold = session.Record<GeGoldChanged>();
+                const int villager = 140101001;
+                var quiz = TalkData.Table.PickQuizTalkData(TownBuildingGroupType.None, G.UserContext.User.Chapter);
+
+                G.User.WithNoReply().ReactWithTownPeople();
+                var answer = session.Send(G.User.GiveQuizReward(villager, quiz.Id, false));
+                Assert.Null(answer.Exception);
+                Assert.Equal(1, G.UserContext.PlayTown.TalkCount);
+                Assert.Equal(1, G.UserContext.PlayTown.QuizCount);
+                var reward = quiz.IncorrectRewardList[answer.Result.Item2].Reward;
+                Assert.Equal(reward.Gold, G.UserContext.User.Gold);
+                Assert.Equal(UserContextChangeReason.QuizReward, gold.Single().Reason);
+                Assert.Equal(quiz.Id, gold.Single().DataId);
+                // The tap counts toward the villagers' achievement; not signed in to a platform,
+                // it is only raised in the game.
+                var neighbour = AchievementData.Table.Values.Single(a => a.Type == AchievementType.PeopleTapping);
+                Assert.Equal(100 / neighbour.GoalValue, achievements.Single(e => e.DataId == neighbour.Id).Progress);
+            }
+        }
+
+        [Fact]
+        public void J26_TotemPowersItsBuffUntilItsDuration()
+        {
+            using (var session = new ClientSession())
+            {
+                var buffs = session.Record<GeBuffChanged>();
+                var totem = TownTotemData.Table.Values.First();
+
+                // The totem tutorial sends the request without the ad the dialog otherwise shows.
+                var work = session.Send(G.User.AddTotemTimeBuff(totem.Id));
+                Assert.Null(work.Exception);
+                var buff = G.UserContext.Buffs[totem.Id];
+                Assert.Equal(totem.BuffDataId, buff.DataId);
+                Assert.Single(buffs);
+                var remain = buff.GetRemainTime(G.MainContext.C2S(DateTime.UtcNow));
+                Assert.InRange(remain.TotalSeconds, buff.Data.Duration - 60, buff.Data.Duration);
+            }
+        }
+
+        [Fact]
+        public void J27_CarnivalStartsStopsWithTheGoalsRewardAndItsAdBonusNeedsAnAd()
+        {
+            using (var session = new ClientSession())
+            {
+                BuildGuiWithMessageBox();
+                var started = session.Record<GeCarnivalStarted>();
+                var stopped = session.Record<GeCarnivalStopped>();
+                var gems = session.Record<GeGemChanged>();
+                var carnival = G.MainContext.Carnival = new Carnival();
+
+                Run(session, carnival.ProcessStartCarnival());
+                Assert.Equal(CarnivalState.Play, carnival.State);
+                Assert.True(G.MainContext.IsCarnivalPlay);
+                Assert.Equal(carnival.Data.Id, G.UserContext.User.CarnivalDataId);
+                Assert.Single(started);
+
+                // The screen's taps, between the first and the second goal.
+                carnival.TappingCount = carnival.Data.RewardList[0].TappingCount + 1;
+                Run(session, carnival.ProcessStopCarnival());
+                Assert.Equal(CarnivalState.End, carnival.State);
+                Assert.Equal(0, carnival.GoalIndex);
+                Assert.Equal(0, G.UserContext.User.CarnivalDataId);
+                Assert.Single(stopped);
+                Assert.Equal(carnival.Data.RewardList[0].Reward.Gem, gems.Single().Delta);
+                Assert.Equal(UserContextChangeReason.StopCarnival, gems.Single().Reason);
+
+                // No ad network answers here, so the doubled reward is never asked for.
+                var bonus = false;
+                G.PelvarelEsManager.DoShowRewardedAd("carnival", () => bonus = true);
+                Player.Frame(0.01f);
+                Assert.False(bonus);
+                Assert.Equal(StringBagHelper.Translate("#sb(ShowAdFailed)"), ShownMessage());
+            }
+        }
+
+        [Fact]
+        public void J28_DoubleChancePaysTheSalePriceAgainAfterALogout()
+        {
+            using (var session = new ClientSession())
+            {
+                // The buildings have worked for a while; the app quits, then starts again.
+                session.Send(G.GmUser.AddPlayBuildingTimeAllByGm(10));
+                G.User.WithNoReply().LogOut();
+                Assert.Null(session.Login().Exception);
+                var gold = session.Record<GeGoldChanged>();
+                var oldGold = G.UserContext.User.Gold;
+
+                // The dialog's sum: every building's sale price now.
+                var sum = G.UserContext.PlayBuildings.Keys.Aggregate(BigInteger.Zero, (s, site) => s + G.UserContext.GetPlayBuildingSalePrice(site, G.MainContext.C2S(DateTime.UtcNow)));
+                Assert.True(sum > 0);
+                var chance = session.Send(G.User.DoubleChance(sum));
+                Assert.Null(chance.Exception);
+                Assert.Equal(oldGold + sum, G.UserContext.User.Gold);
+                Assert.Equal(UserContextChangeReason.DoubleChance, gold.Single().Reason);
+
+                var more = session.Send(G.User.DoubleChance(sum * 1000));
+                Assert.Equal(ResultCode.InvalidRequest, Assert.IsType<ResultException>(more.Exception).ResultCode);
+            }
+        }
+
+        [Fact]
+        public void J29_MiniGameStartsOnItsSceneContinuesForGemsAndStopsWithItsItemsAndBonus()
+        {
+            var scenes = new List<string>();
+            Action<string> loading = scenes.Add;
+            Player.SceneLoading += loading;
+            try
+            {
+                using (var session = new ClientSession())
+                {
+                    var data = MiniGameData.Table.TryGet(1);
+                    session.Send(G.MainContext.GmUser.IncGemByGm(GameConst.Data.MiniGameContinueGemCost));
+                    var gem = G.UserContext.User.Gem;
+
+                    Run(session, MiniGameProcessor.ProcessStartMiniGame(data.Id, false));
+                    Assert.True(Player.RunUntil(() => scenes.Count > 0, 10, 0.01f));
+                    Assert.Equal(new[] { "MiniGame01" }, scenes);
+                    var game = G.MainContext.CurrentMiniGameContext;
+                    Assert.Equal(data.Id, game.DataId);
+                    var again = session.Send(G.User.StartMiniGame(data.Id, false));
+                    Assert.Equal(ResultCode.MiniGameNotYet, Assert.IsType<ResultException>(again.Exception).ResultCode);
+
+                    // Items caught in play, a continue paid with gems, then the end.
+                    G.User.WithNoReply().IncMiniGameReward(game.GameId, 2, 1, 0);
+                    Assert.Null(session.Send(G.User.ContinueMiniGame(game.GameId, true)).Exception);
+                    Assert.Equal(gem - GameConst.Data.MiniGameContinueGemCost, G.UserContext.User.Gem);
+                    var score = data.BonusList[0].Score;
+                    var stop = session.Send(G.User.StopMiniGame(game.GameId, score));
+                    Assert.Null(stop.Exception);
+                    var result = stop.Result.Item2;
+                    Assert.True(result.IsHighScore);
+                    Assert.Equal(new[] { 2, 1, data.BonusList[0].Gem }, new[] { result.Gem, result.BasicTicket, result.BonusGem });
+                    Assert.Equal(gem - GameConst.Data.MiniGameContinueGemCost + 2 + data.BonusList[0].Gem, G.UserContext.User.Gem);
+                    Assert.Equal(1, G.UserContext.User.BasicTicket);
+                    Assert.Equal(score, G.UserContext.MiniGameScores[data.Id].Score);
+                }
+            }
+            finally
+            {
+                Player.SceneLoading -= loading;
+            }
+        }
+
+        [Fact]
+        public void J34_GmCommandsChangeTheCountersAndFinishTheTutorial()
+        {
+            using (var session = new ClientSession(GmLevel.Distributor))
+            {
+                var gems = session.Record<GeGemChanged>();
+                var steps = session.Record<GeTutorialStepChanged>();
+                var gem = G.UserContext.User.Gem;
+
+                session.Send(G.GmUser.IncGemByGm(100));
+                session.Send(G.GmUser.DecGemByGm(30));
+                // Taking more than the user holds does nothing.
+                Assert.Null(session.Send(G.GmUser.DecGemByGm(gem + 1000)).Exception);
+                Assert.Equal(gem + 70, G.UserContext.User.Gem);
+                Assert.Equal(new long[] { 100, -30 }, gems.Select(e => e.Delta));
+
+                Assert.True(G.UserContext.IsTutorial());
+                Assert.Null(session.Send(G.GmUser.FinishTutorialByGm()).Exception);
+                Assert.False(G.UserContext.IsTutorial());
+                Assert.Equal(TutorialStep.Finished, steps.Single().Step);
+            }
+        }
+
+        [Fact]
+        public void J36_QuitLogsOutAndAClosedChannelTellsWhyAndGoesBackToLogoScene()
+        {
+            var scenes = new List<string>();
+            Action<string> loading = scenes.Add;
+            Player.SceneLoading += loading;
+            try
+            {
+                using (var session = new ClientSession())
+                {
+                    BuildGuiWithMessageBox();
+
+                    // Quitting the app: RunUntil stops after Application.Quit, so frames run by hand.
+                    Application.Quit();
+                    for (var i = 0; i < 200 && G.UserContext.User.LastLogoutTime == DateTime.MinValue; i++)
+                        Player.Frame(0.01f);
+                    Assert.NotEqual(DateTime.MinValue, G.UserContext.User.LastLogoutTime);
+
+                    // The server closes the channel: the reason is shown until the player closes it.
+                    session.Server.Dispose();
+                    for (var i = 0; i < 200 && ShownMessage() == null; i++)
+                        Player.Frame(0.01f);
+                    Assert.Equal(ResultCode.UseLimitation.ToMessage(), ShownMessage());
+                    Assert.Empty(scenes);
+                    G.UiManager.GetLastModalHandle().Dialog.transform.Find("Confirm/OkButton").GetComponent<Button>().onClick.Invoke();
+                    for (var i = 0; i < 20 && scenes.Count == 0; i++)
+                        Player.Frame(0.01f);
+                    Assert.Equal(new[] { "LogoScene" }, scenes);
+                    Assert.Null(G.UserContext);
+                }
+            }
+            finally
+            {
+                Player.SceneLoading -= loading;
+            }
+        }
+    }
+}
