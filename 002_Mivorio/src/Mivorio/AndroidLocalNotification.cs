@@ -1,3 +1,4 @@
+// Stand-in for the Android local-notification device plugin: schedules nothing (no device here).
 namespace Mivorio
 {
     /// <summary>

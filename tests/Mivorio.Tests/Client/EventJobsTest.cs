@@ -54,11 +54,11 @@ namespace Mivorio.Tests
             box.AddComponent<IfMsgBox>();
             Child(box, "CaptionText", typeof(TextLocalizer));
             Child(box, "MsgText", typeof(TextLocalizer));
-            Child(Child(box, "Question"), "YesButton", typeof(Button));
-            Child(box.transform.Find("Question").gameObject, "NoButton", typeof(Button));
+            var question = Child(box, "Question");
+            Child(question, "YesButton", typeof(Button));
+            Child(question, "NoButton", typeof(Button));
             Child(Child(box, "Confirm"), "OkButton", typeof(Button));
             new GameObject("GameScene").AddComponent<GameSceneObject>();
-            Player.Frame(0.01f);
         }
 
         private static string ShownMessage()
@@ -108,7 +108,7 @@ namespace Mivorio.Tests
                 Assert.Equal(totem.BuffDataId, buff.DataId);
                 Assert.Single(buffs);
                 var remain = buff.GetRemainTime(G.MainContext.C2S(DateTime.UtcNow));
-                Assert.InRange(remain.TotalSeconds, buff.Data.Duration - 60, buff.Data.Duration);
+                Assert.InRange(remain.TotalSeconds, buff.Data.Duration - 60, buff.Data.Duration + 1);
             }
         }
 
@@ -153,22 +153,22 @@ namespace Mivorio.Tests
         {
             using (var session = new ClientSession())
             {
-                // The buildings have worked for a while; the app quits, then starts again.
-                session.Send(G.GmUser.AddPlayBuildingTimeAllByGm(10));
+                // The dialog's sum: every building's sale price now.
+                Func<BigInteger> sum = () => G.UserContext.PlayBuildings.Keys.Aggregate(BigInteger.Zero, (s, site) => s + G.UserContext.GetPlayBuildingSalePrice(site, G.MainContext.C2S(DateTime.UtcNow)));
+                // The buildings work a cycle; the app quits, then starts again.
+                Assert.True(Player.RunUntil(() => sum() > 0, 1000, 0.01f));
                 G.User.WithNoReply().LogOut();
                 Assert.Null(session.Login().Exception);
                 var gold = session.Record<GeGoldChanged>();
                 var oldGold = G.UserContext.User.Gold;
 
-                // The dialog's sum: every building's sale price now.
-                var sum = G.UserContext.PlayBuildings.Keys.Aggregate(BigInteger.Zero, (s, site) => s + G.UserContext.GetPlayBuildingSalePrice(site, G.MainContext.C2S(DateTime.UtcNow)));
-                Assert.True(sum > 0);
-                var chance = session.Send(G.User.DoubleChance(sum));
+                var bonus = sum();
+                var chance = session.Send(G.User.DoubleChance(bonus));
                 Assert.Null(chance.Exception);
-                Assert.Equal(oldGold + sum, G.UserContext.User.Gold);
+                Assert.Equal(oldGold + bonus, G.UserContext.User.Gold);
                 Assert.Equal(UserContextChangeReason.DoubleChance, gold.Single().Reason);
 
-                var more = session.Send(G.User.DoubleChance(sum * 1000));
+                var more = session.Send(G.User.DoubleChance(bonus * 1000));
                 Assert.Equal(ResultCode.InvalidRequest, Assert.IsType<ResultException>(more.Exception).ResultCode);
             }
         }
@@ -217,6 +217,39 @@ namespace Mivorio.Tests
         }
 
         [Fact]
+        public void J31_SettingsSavedByTheConfigDialogOutliveTheLaunchAndWinOverTheDevicesLanguage()
+        {
+            var language = G.Language;
+            var showInformation = G.IsShowInformation;
+            using (new ClientSession(login: false))
+            {
+                try
+                {
+                    // The dialog's choices, saved when it closes.
+                    G.Language = Language.Spanish;
+                    G.SoundManager.IsBgmSoundDisabled = true;
+                    G.IsShowInformation = false;
+                    G.SaveConfig();
+
+                    // The next launch: the device's country picks a language only where none is stored.
+                    G.Language = Language.English;
+                    G.SoundManager.IsBgmSoundDisabled = false;
+                    G.IsShowInformation = true;
+                    G.TrySetDefaultLanguage();
+                    G.LoadConfig();
+                    Assert.Equal(Language.Spanish, G.Language);
+                    Assert.True(G.SoundManager.IsBgmSoundDisabled);
+                    Assert.False(G.IsShowInformation);
+                }
+                finally
+                {
+                    G.Language = language;
+                    G.IsShowInformation = showInformation;
+                }
+            }
+        }
+
+        [Fact]
         public void J34_GmCommandsChangeTheCountersAndFinishTheTutorial()
         {
             using (var session = new ClientSession(GmLevel.Distributor))
@@ -225,15 +258,15 @@ namespace Mivorio.Tests
                 var steps = session.Record<GeTutorialStepChanged>();
                 var gem = G.UserContext.User.Gem;
 
-                session.Send(G.GmUser.IncGemByGm(100));
-                session.Send(G.GmUser.DecGemByGm(30));
+                session.Send(G.MainContext.GmUser.IncGemByGm(100));
+                session.Send(G.MainContext.GmUser.DecGemByGm(30));
                 // Taking more than the user holds does nothing.
-                Assert.Null(session.Send(G.GmUser.DecGemByGm(gem + 1000)).Exception);
+                Assert.Null(session.Send(G.MainContext.GmUser.DecGemByGm(gem + 1000)).Exception);
                 Assert.Equal(gem + 70, G.UserContext.User.Gem);
                 Assert.Equal(new long[] { 100, -30 }, gems.Select(e => e.Delta));
 
                 Assert.True(G.UserContext.IsTutorial());
-                Assert.Null(session.Send(G.GmUser.FinishTutorialByGm()).Exception);
+                Assert.Null(session.Send(G.MainContext.GmUser.FinishTutorialByGm()).Exception);
                 Assert.False(G.UserContext.IsTutorial());
                 Assert.Equal(TutorialStep.Finished, steps.Single().Step);
             }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using Domain;
 using UnityEngine;
@@ -104,7 +103,7 @@ namespace Mivorio.Tests
                 Assert.Equal(UserContextChangeReason.RefreshShopBlueprint, gems.Single().Reason);
                 var user = G.UserContext.User;
                 Assert.All(new[] { user.ShopBlueprintProductId0, user.ShopBlueprintProductId1, user.ShopBlueprintProductId2 },
-                    id => Assert.Equal(ShopCategoryType.Blueprint, Product(id).Category));
+                    id => Assert.Equal(ShopCategoryType.Blueprint, Product(id)?.Category));
             }
         }
 
@@ -204,7 +203,8 @@ namespace Mivorio.Tests
                 Assert.Equal(0, G.UserContext.TownStats[product.TownDataId].PlayCount);
                 Assert.Equal(product.Id, gems.Single().DataId);
                 Assert.Equal(-product.GemPrice, gems.Single().Delta);
-                Assert.Equal(ResultCode.InvalidRequest, G.UserContext.IsPurchaseAvailable(product));
+                var again = session.Send(G.User.BuyShopProduct(product.Id));
+                Assert.Equal(ResultCode.InvalidRequest, Assert.IsType<ResultException>(again.Exception).ResultCode);
             }
         }
 
@@ -214,8 +214,7 @@ namespace Mivorio.Tests
             using (var session = new ClientSession())
             {
                 var gold = session.Record<GeGoldChanged>();
-                var quest = G.UserContext.TownQuest;
-                Assert.Equal(QuestState.Ready, quest.State);
+                Assert.Equal(QuestState.Ready, G.UserContext.TownQuest.State);
                 Assert.Null(session.Send(G.User.AssignTownQuest()).Exception);
                 Assert.Equal(QuestState.New, G.UserContext.TownQuest.State);
                 Assert.Null(session.Send(G.User.AcceptTownQuest()).Exception);

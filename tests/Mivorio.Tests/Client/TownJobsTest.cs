@@ -129,6 +129,8 @@ namespace Mivorio.Tests
         {
             using (var session = new ClientSession())
             {
+                // Past the tutorial, whose first blueprint upgrades only at its Upgrade step.
+                session.Send(G.MainContext.GmUser.FinishTutorialByGm());
                 Build(session, 1);
                 var building = G.UserContext.PlayBuildings[1];
                 session.Send(G.MainContext.GmUser.IncGoldByGm(G.UserContext.Calculator.GetTownBuildingUpgradeCost(building.Data, 2)));
