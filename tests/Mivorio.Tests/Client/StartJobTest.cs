@@ -68,7 +68,7 @@ namespace Mivorio.Tests
         }
 
         [Fact]
-        public void NewUserStartsLogsInAgreesToTheTermsAndTheTownIsBuilt()
+        public void NewUserStartsLogsInAgreesToTheTermsAndReachesGameScene()
         {
             using (var session = new ClientSession(login: false))
             {
