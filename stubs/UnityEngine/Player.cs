@@ -107,16 +107,16 @@ namespace UnityEngine
             }
         }
 
+        // Destroys the scene's objects and clears time and scenes, for tests. What is kept across scene loads
+        // (DontDestroyOnLoad) stays, as in one run of the player.
         public static void Reset()
         {
             foreach (GameObject go in _objects.ToArray())
             {
-                if (go.transform._parent == null)
+                if (go.transform._parent == null && !go._dontDestroyOnLoad)
                     DestroyNow(go);
             }
-            _objects.Clear();
-            _behaviours.Clear();
-            _coroutines.Clear();
+            _coroutines.RemoveAll(c => Object.IsDead(c._owner));
             _destroyQueue.Clear();
             _pendingScene = null;
             _suspended = 0;

@@ -4,12 +4,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Reflection;
 using Akka.Interfaced;
 using Akka.Interfaced.SlimSocket.Client;
 using Domain;
 using Mivorio.Server;
-using Pelvarel;
 using UnityEngine;
 
 namespace Mivorio.Tests
@@ -37,7 +35,6 @@ namespace Mivorio.Tests
             Player.PersistentDataPath = _persistentDataPath;
             Player.Reset();
             Player.RealTime = true;
-            RestoreBaseSystem();
             G.DevIid = Guid.NewGuid().ToString("N");
 
             Server = new GameServer(new GameServerSettings { GameDataPath = GameData.Folder, DefaultGmLevel = defaultGmLevel });
@@ -110,6 +107,7 @@ namespace Mivorio.Tests
                 G.GameEventSystem.UnregisterHandler(handler.Key, handler.Value);
             foreach (var channel in _communicators.SelectMany(c => c.Channels).ToList())
                 channel.Close();
+            UnityEngine.Object.Destroy(Owner.gameObject);
             Player.Frame(0.01f);
             G.Communicator = null;
             G.MainContext = new MainContext();
@@ -119,35 +117,6 @@ namespace Mivorio.Tests
             Player.Reset();
             if (Directory.Exists(_persistentDataPath))
                 Directory.Delete(_persistentDataPath, true);
-        }
-
-        /// <summary>
-        /// G builds the BaseSystem object once per process; a Player.Reset since has destroyed it,
-        /// so it is built again the way G's static constructor builds it.
-        /// </summary>
-        private static void RestoreBaseSystem()
-        {
-            if (G.ApplicationComponent != null)
-                return;
-            var baseSystem = new GameObject("BaseSystem");
-            UnityEngine.Object.DontDestroyOnLoad(baseSystem);
-            G.ApplicationComponent = AddBaseSystem<ApplicationComponent>(baseSystem, null);
-            AddBaseSystem<SoundManager>(baseSystem, "_soundManager");
-            AddBaseSystem<PelvarelSocial>(baseSystem, "_pelvarelSocial").Initialize(G.IsAndroid, G.IsIOS, true, G.IsRelease);
-            AddBaseSystem<PelvarelEsManager>(baseSystem, "_pelvarelEsManager").Initialize(G.IsRelease);
-            AddBaseSystem<IapManager>(baseSystem, "_iapManager");
-            G.TrySetDefaultLanguage();
-            G.LoadConfig();
-        }
-
-        private static T AddBaseSystem<T>(GameObject parent, string field) where T : Component
-        {
-            var go = new GameObject(typeof(T).Name);
-            go.transform.SetParent(parent.transform);
-            var component = go.AddComponent<T>();
-            if (field != null)
-                typeof(G).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, component);
-            return component;
         }
     }
 }
