@@ -127,6 +127,24 @@ namespace Mivorio.Server
             get { return _users.Values; }
         }
 
+        // For a test's or a run's own call: changes the user's context outside any request, as one
+        // tracked change under reason that reaches the user's client the way a rule's change does.
+        public void ChangeUserContext(int uid, UserContextChangeReason reason, Action<TrackableUserContext> change)
+        {
+            lock (_lock)
+                Track(_users[uid].Context, reason, change);
+        }
+
+        // What TrackerLock does for a rule: the changes made by change are sent as one, under reason.
+        internal static void Track(TrackableUserContext context, UserContextChangeReason reason, Action<TrackableUserContext> change)
+        {
+            change(context);
+            var tracker = context.Tracker;
+            context.Tracker = new TrackableUserContextTracker();
+            if (tracker.HasChange)
+                context.NotifyContextChanged(tracker, reason, 0);
+        }
+
         internal void BindIid(string iid, int uid)
         {
             _uidByIid[iid] = uid;
