@@ -74,7 +74,7 @@ namespace Domain
 		/// </summary>
 		internal void Set(TrackableUserContext userContext, Int32 dataId, Int32 index)
 		{
-			using (new TrackableUserContext.TrackerLock(userContext, UserContextChangeReason.None))
+			using (new TrackableUserContext.TrackerLock(userContext))
             {
 				this.DataId = dataId;
 				this.Index = index;
@@ -149,7 +149,7 @@ namespace Domain
 
 		internal void SetComplete(TrackableUserContext userContext)
 		{
-			using (new TrackableUserContext.TrackerLock(userContext, UserContextChangeReason.None))
+			using (new TrackableUserContext.TrackerLock(userContext))
 			{
 				// Fills the progress counter that matches the mission kind so IsComplete becomes
 				// true.
@@ -163,7 +163,7 @@ namespace Domain
 
 		internal void Clear(TrackableUserContext userContext)
 		{
-			using (new TrackableUserContext.TrackerLock(userContext, UserContextChangeReason.None))
+			using (new TrackableUserContext.TrackerLock(userContext))
 			{
 				// Zeroing GoalGold also turns the mission back into a value mission.
 				this.DeltaGold = BigInteger.Zero;

@@ -4408,7 +4408,7 @@ namespace Domain
             private int _tag;
             private bool _isTopLevel;
 
-            public TrackerLock(TrackableUserContext userContext, UserContextChangeReason reason, int tag = 0)
+            public TrackerLock(TrackableUserContext userContext, UserContextChangeReason reason = UserContextChangeReason.None, int tag = 0)
             {
                 _userContext = userContext;
                 _reason = reason;

@@ -54,11 +54,6 @@ namespace UnityEngine.EventSystems
         {
             _current = this;
         }
-
-        public void SetSelectedGameObject(GameObject selected)
-        {
-            currentSelectedGameObject = selected;
-        }
     }
 
     public class BaseEventData

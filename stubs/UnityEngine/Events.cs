@@ -17,11 +17,6 @@ namespace UnityEngine.Events
             _listeners.Clear();
         }
 
-        public int GetListenerCount()
-        {
-            return _listeners.Count;
-        }
-
         // Listeners added or removed during Invoke take effect from the next Invoke.
         internal void Run(Action<Delegate> call)
         {

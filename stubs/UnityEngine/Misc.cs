@@ -252,17 +252,11 @@ namespace UnityEngine
         }
 
         public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value);
 
         public static int GetInt(string key, int defaultValue = 0)
         {
             return Values.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.Number && e.TryGetInt32(out int v) ? v : defaultValue;
-        }
-
-        public static float GetFloat(string key, float defaultValue = 0)
-        {
-            return Values.TryGetValue(key, out JsonElement e) && e.ValueKind == JsonValueKind.Number ? e.GetSingle() : defaultValue;
         }
 
         public static string GetString(string key, string defaultValue = "")
@@ -271,8 +265,6 @@ namespace UnityEngine
         }
 
         public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) => Values.Remove(key);
-        public static void DeleteAll() => Values.Clear();
 
         public static void Save()
         {

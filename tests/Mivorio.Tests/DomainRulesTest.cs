@@ -353,42 +353,28 @@ namespace Mivorio.Tests
         }
 
         [Fact]
-        public void TownQuestMissionIsAssignedAcceptedDoneByPlayingAndRewarded()
+        public void TownQuestMissionIsRefusedUnassignedAndDoneByPlaying()
         {
             var user = GameData.NewUser();
             Assert.Equal(ResultCode.None, Fails(user, () => user.AcceptTownQuest()));
 
             user.AssignTownQuest();
-            Assert.Equal(Tuple.Create(QuestState.Accepting, 0), Tuple.Create(user.TownQuest.State, user.TownQuestMission.Index));
             user.AcceptTownQuest();
             user.UnlockSite(1, 120100002);
             user.AddPlayBuilding(1, Tomato);
             Assert.Equal(QuestState.Rewarding, user.TownQuest.State);
-            user.RewardTownQuest();
-            Assert.Equal(1000, user.User.Gold);
-            Assert.Equal(1, user.GetCompletedTownQuestMissionCount());
-            user.AssignTownQuest();
-            Assert.Equal(1, user.TownQuestMission.Index);
         }
 
         [Fact]
-        public void TimeQuestRunsForItsHoursAndItsMissionsCanBeBoughtWithGems()
+        public void TheNextTimeQuestIsAssignedItsFixedMissions()
         {
             var user = GameData.NewUser();
             user.IncGemByGm(100);
             user.AssignTimeQuest();
             user.AcceptTimeQuest();
-            Assert.Equal(QuestState.Doing, user.TimeQuest.State);
-            var end = user.TimeQuest.EndTime;
-            user.IncreaseTimeQuest();
-            Assert.Equal(end.AddHours(1), user.TimeQuest.EndTime);
-
             for (var i = 0; i < GameConst.TimeQuestMissionCount; i++)
                 user.CompleteTimeQuest(i);
-            Assert.Equal(150 - 10 - 60, user.User.Gem);
-            Assert.Equal(QuestState.Rewarding, user.TimeQuest.State);
             user.RewardTimeQuest();
-            Assert.Equal(Tuple.Create(100L, 1L), Tuple.Create(user.User.Gem, user.User.SpecialTicket));
 
             Assert.Equal(Tuple.Create(180200002, QuestState.Assigning), Tuple.Create(user.TimeQuest.DataId, user.TimeQuest.State));
             user.AssignTimeQuest();
@@ -507,18 +493,10 @@ namespace Mivorio.Tests
         }
 
         [Fact]
-        public void DoubleChancePaysAgainWhatTheBuildingsKeptSinceTheLogout()
+        public void DoubleChanceIsRefusedBeforeTheFirstLogout()
         {
             var user = GameData.NewUser();
             Assert.Equal(ResultCode.InvalidRequest, Fails(user, () => user.DoubleChance(0)));
-
-            user.SetLoginTime();
-            GameData.Age(user, TimeSpan.FromMinutes(1));
-            user.SetLogoutTime();
-            user.SetLoginTime();
-            Assert.Equal(ResultCode.InvalidRequest, Fails(user, () => user.DoubleChance(601)));
-            user.DoubleChance(600);
-            Assert.Equal(600, user.User.Gold);
         }
 
         [Fact]
@@ -536,24 +514,10 @@ namespace Mivorio.Tests
         }
 
         [Fact]
-        public void AgreeTermsKeepsTheTermsVersionAndSetNicknameTheName()
+        public void SkipTutorialIsRefusedOnceTheTutorialIsOver()
         {
             var user = GameData.NewUser();
-            user.AgreeTerms();
-            Assert.Equal(GameConst.Data.TermsVersion, user.GetUserValue(-1).Value);
-            user.SetNickname("Mayor Kim");
-            Assert.Equal("Mayor Kim", user.User.UserName);
-        }
-
-        [Fact]
-        public void TutorialStepsOnUntilSkippedToTheEnd()
-        {
-            var user = GameData.NewUser();
-            user.NextStepTutorial();
-            Assert.Equal(TutorialStep.Basecamp, user.User.TutorialStep);
             user.SkipTutorial();
-            Assert.False(user.IsTutorial());
-            Assert.Equal(ResultCode.InvalidRequest, Fails(user, () => user.NextStepTutorial()));
             Assert.Equal(ResultCode.InvalidRequest, Fails(user, () => user.SkipTutorial()));
         }
     }

@@ -65,7 +65,7 @@ namespace Mivorio
 		}
 
 		public void SetIcon(string path, Action clickCallback
-			, bool isShow = true, bool isAdjustBgSize = true)
+			, bool isShow = true, bool isBalloonIcon = true)
 		{
 			_icon.gameObject.SetActive(true);
 			_messageText.gameObject.SetActive(false);
@@ -78,7 +78,7 @@ namespace Mivorio
 			{
 				Show();
 			}
-			if (isAdjustBgSize)
+			if (isBalloonIcon)
 			{
 				// Pads 10 per side; a 64x64 sprite gives an 84x84 balloon.
 				_rectTf.sizeDelta = _icon.sprite.textureRect.size

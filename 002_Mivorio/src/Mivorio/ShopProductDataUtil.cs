@@ -157,7 +157,7 @@ namespace Mivorio
         }
 		
         /// <summary>
-        /// Sums the purchases still allowed today or this week across the five Period shop items
+        /// Sums the purchases still allowed today or this week across the five Normal shop items
         /// with the highest RecommendOrder; a product with both limits adds both remainders.
         /// </summary>
         public static int GetShopPeriodicProductRemainCount()

@@ -316,7 +316,7 @@ namespace Mivorio
                             // balloon; it shakes at 50 ticks left, about 5 s.
                             var waitCount = 300;
 
-                            ifBm.SetIcon("Texture/Ui/IC_Balloon_talk", OnButtonClick, isAdjustBgSize: true);
+                            ifBm.SetIcon("Texture/Ui/IC_Balloon_talk", OnButtonClick, isBalloonIcon: true);
 
                             _interruptTalkStepIndex = 0;
                             while (waitCount > 0)
@@ -729,17 +729,17 @@ namespace Mivorio
                 bool isShake = false;
                 if (quest.State == QuestState.New)
                 {
-                    ifBm.SetIcon(string.Format("Texture/Ui/Icon{0}QuestNew", questDir), OnButtonClick, isAdjustBgSize: true);
+                    ifBm.SetIcon(string.Format("Texture/Ui/Icon{0}QuestNew", questDir), OnButtonClick, isBalloonIcon: true);
                     ifBm.Shake(0.7f);
                     isShake = true;
                 }
                 else if (quest.State == QuestState.Doing)
                 {
-                    ifBm.SetIcon(string.Format("Texture/Ui/Icon{0}QuestDoing", questDir), OnButtonClick, isAdjustBgSize: true);
+                    ifBm.SetIcon(string.Format("Texture/Ui/Icon{0}QuestDoing", questDir), OnButtonClick, isBalloonIcon: true);
                 }
                 else if (quest.State == QuestState.Complete)
                 {
-                    ifBm.SetIcon(string.Format("Texture/Ui/Icon{0}QuestComplete", questDir), OnButtonClick, isAdjustBgSize: true);
+                    ifBm.SetIcon(string.Format("Texture/Ui/Icon{0}QuestComplete", questDir), OnButtonClick, isBalloonIcon: true);
                     ifBm.Shake(0.7f);
                     isShake = true;
                 }
@@ -866,7 +866,7 @@ namespace Mivorio
                 var bmGo = Pooled.SpawnUi("BalloonMessage", _canvas.transform).gameObject;
                 var ifBm = bmGo.GetComponent<IfBalloonMessage>();
 
-                ifBm.SetIcon("Texture/Ui/IC_Balloon_carnibal", OnButtonClickForParader, isAdjustBgSize: false);
+                ifBm.SetIcon("Texture/Ui/IC_Balloon_carnibal", OnButtonClickForParader, isBalloonIcon: false);
                 ifBm.SetIconPosOffset(0f, 8f);
 
                 // Up to and including the Town_Carnival tutorial step the balloon stays hidden
