@@ -240,10 +240,38 @@ namespace Mivorio.Server
 
         public Task<int> SkipTutorial() => Apply(() => Context.SkipTutorial());
 
-        // The Domain has no gift rule and the stand-in gives no gifts: there is none to reward.
-        public Task<int> RewardGift(long giftId) => throw new ResultException(ResultCode.InvalidRequest);
+        // The Domain has no gift rule and the stand-in gives no gift by itself (a test's own call
+        // puts one in with GameServer.ChangeUserContext). A reward takes the unexpired gift out and
+        // adds its value to the currency its type names, as one tracked change.
+        public Task<int> RewardGift(long giftId)
+        {
+            UcGift gift;
+            if (Context.Gifts.TryGetValue(giftId, out gift) == false || gift.IsExpired())
+                throw new ResultException(ResultCode.InvalidRequest);
+            GameServer.Track(Context, UserContextChangeReason.RewardGift, c => TakeGift(c, giftId));
+            return Ok;
+        }
 
-        public Task<int> RewardGiftAll() => Ok;
+        public Task<int> RewardGiftAll()
+        {
+            var giftIds = Context.Gifts.Where(g => g.Value.IsExpired() == false).Select(g => g.Key).ToList();
+            GameServer.Track(Context, UserContextChangeReason.RewardGiftAll, c => giftIds.ForEach(id => TakeGift(c, id)));
+            return Ok;
+        }
+
+        private static void TakeGift(TrackableUserContext context, long giftId)
+        {
+            var gift = context.Gifts[giftId];
+            context.Gifts.Remove(giftId);
+            switch ((GiftType)gift.Type)
+            {
+                case GiftType.Gold: context.User.Gold += gift.Value; break;
+                case GiftType.Gem: context.User.Gem += gift.Value; break;
+                case GiftType.Point: context.User.Point += gift.Value; break;
+                case GiftType.BasicTicket: context.User.BasicTicket += gift.Value; break;
+                case GiftType.SpecialTicket: context.User.SpecialTicket += gift.Value; break;
+            }
+        }
 
         public Task<int> UpdateShopQuest() => Apply(() => Context.UpdateShopQuest());
 

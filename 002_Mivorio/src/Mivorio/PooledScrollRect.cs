@@ -55,17 +55,25 @@ namespace Mivorio
         public void Setup()
         {
             Template.gameObject.SetActive(false);
-            foreach (var element in _elements)
-            {
-                Object.Destroy(element.gameObject);
-            }
-            _elements.Clear();
+            Refresh();
+        }
 
+        /// <summary>
+        /// Shows the list as ListData is now: as many elements as the view needs for its count
+        /// (the extra ones are destroyed), the content sized for its rows, the rows placed again.
+        /// </summary>
+        public void Refresh()
+        {
             var visibleRowCount = Mathf.CeilToInt(_scrollRect.viewport.rect.height / (ElementSize + Spacing)) + 1;
             var elementCount = Mathf.Min(visibleRowCount * ColumnCount, ListData.Count);
-            for (int i = 0; i < elementCount; ++i)
+            while (_elements.Count < elementCount)
             {
                 _elements.Add(Object.Instantiate(Template, _table.transform, false));
+            }
+            while (_elements.Count > elementCount)
+            {
+                Object.Destroy(_elements[elementCount].gameObject);
+                _elements.RemoveAt(elementCount);
             }
 
             var content = _scrollRect.content;
@@ -73,20 +81,6 @@ namespace Mivorio
 
             _firstRow = -1;
             Place();
-        }
-
-        /// <summary>
-        /// Sets up every element in use again with its data, after the data has changed.
-        /// </summary>
-        public void Refresh()
-        {
-            foreach (var element in _elements)
-            {
-                if (element.gameObject.activeSelf)
-                {
-                    element.Setup(element.Placement, ListData, _parent);
-                }
-            }
         }
 
         /// <summary>

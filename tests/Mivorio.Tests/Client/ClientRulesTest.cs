@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Numerics;
 using Domain;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Mivorio.Tests
@@ -13,6 +15,16 @@ namespace Mivorio.Tests
     {
         public class Host : MonoBehaviour
         {
+        }
+
+        public class Row : PooledScrollRectElement
+        {
+            public int Shown;
+
+            protected override void Setup(List<int> dataList, object parent)
+            {
+                Shown = dataList[Placement];
+            }
         }
 
         public ClientRulesTest()
@@ -133,6 +145,36 @@ namespace Mivorio.Tests
             Assert.Equal("Chapter Notice", StringBagHelper.Translate("#sb(Chapter_d)", "#sb(Alert)"));
             Assert.Equal("Login failed.", ResultCode.LoginFailed.Translate());
             Assert.Equal(StringBag.None, StringBagHelper.Translate("#sb(NoSuchKey)"));
+        }
+
+        [Fact]
+        public void PooledScrollRectShowsTheRowsOfTheListAsItIsAtEachRefresh()
+        {
+            // A 100-high view of 30-high rows 10 apart: 4 elements take the rows from the top.
+            var scrollRect = new GameObject("List", typeof(RectTransform), typeof(ScrollRect)).GetComponent<ScrollRect>();
+            scrollRect.viewport = new GameObject("Viewport", typeof(RectTransform)).GetComponent<RectTransform>();
+            var table = new GameObject("Content", typeof(RectTransform), typeof(TableLayoutGroup)).GetComponent<TableLayoutGroup>();
+            scrollRect.content = table.GetComponent<RectTransform>();
+            scrollRect.verticalNormalizedPosition = 1;
+            var list = new PooledScrollRect(null, scrollRect, table) { ListData = new List<int>(), ElementSize = 30, Spacing = 10 };
+            list.Template = new GameObject("Row", typeof(RectTransform)).AddComponent<Row>();
+            list.Setup();
+            Func<List<int>> shown = () =>
+            {
+                Player.Frame();
+                return table.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.GetComponent<Row>().Shown).ToList();
+            };
+            Assert.Empty(shown());
+
+            list.ListData = Enumerable.Range(100, 10).ToList();
+            list.Refresh();
+            Assert.Equal(new[] { 100, 101, 102, 103 }, shown());
+            Assert.Equal(390, scrollRect.content.sizeDelta.y);
+
+            list.ListData = new List<int> { 7, 8 };
+            list.Refresh();
+            Assert.Equal(new[] { 7, 8 }, shown());
+            Assert.Equal(70, scrollRect.content.sizeDelta.y);
         }
     }
 }

@@ -217,6 +217,41 @@ namespace Mivorio.Tests
         }
 
         [Fact]
+        public void J30_GiftsPutInOnTheServerReachThePostBoxAndAreTakenOneThenAll()
+        {
+            using (var session = new ClientSession())
+            {
+                var gifts = session.Record<GeGiftChanged>();
+                var gems = session.Record<GeGemChanged>();
+                var gold = session.Record<GeGoldChanged>();
+                var gem = G.UserContext.User.Gem;
+                var oldGold = G.UserContext.User.Gold;
+                session.Server.ChangeUserContext(G.Uid, UserContextChangeReason.GiftFromGiftMail, c =>
+                {
+                    c.Gifts.Add(1, new UcGift { Value = 30, Type = (byte)GiftType.Gem, RegDate = DateTime.UtcNow });
+                    c.Gifts.Add(2, new UcGift { Value = 500, Type = (byte)GiftType.Gold, RegDate = DateTime.UtcNow });
+                });
+                Assert.True(Player.RunUntil(() => G.UserContext.Gifts.Count == 2, 1000, 0.01f));
+                Assert.Single(gifts);
+
+                Assert.Null(session.Send(G.User.RewardGift(1)).Exception);
+                Assert.Equal(new long[] { 2 }, G.UserContext.Gifts.Keys);
+                Assert.Equal(gem + 30, G.UserContext.User.Gem);
+                Assert.Equal(UserContextChangeReason.RewardGift, gems.Single().Reason);
+                Assert.Equal(2, gifts.Count);
+                // A gift already taken is not held any more.
+                var again = session.Send(G.User.RewardGift(1));
+                Assert.Equal(ResultCode.InvalidRequest, Assert.IsType<ResultException>(again.Exception).ResultCode);
+
+                Assert.Null(session.Send(G.User.RewardGiftAll()).Exception);
+                Assert.Empty(G.UserContext.Gifts);
+                Assert.Equal(oldGold + 500, G.UserContext.User.Gold);
+                Assert.Equal(UserContextChangeReason.RewardGiftAll, gold.Single().Reason);
+                Assert.Equal(3, gifts.Count);
+            }
+        }
+
+        [Fact]
         public void J31_SettingsSavedByTheConfigDialogOutliveTheLaunchAndWinOverTheDevicesLanguage()
         {
             var language = G.Language;
