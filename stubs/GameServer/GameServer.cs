@@ -42,6 +42,8 @@ namespace Mivorio.Server
         private int _lastActorId = UserLoginActorId;
 
         public int Port { get; private set; }
+        // What ReportClientLog was sent: the uid and the log, in order.
+        public List<Tuple<int, string>> ClientLogs { get; } = new List<Tuple<int, string>>();
         internal GameServerSettings Settings { get { return _settings; } }
         internal ITownSiteDataIdProvider TownSiteDataIdProvider { get; private set; }
 

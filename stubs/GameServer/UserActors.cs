@@ -250,6 +250,7 @@ namespace Mivorio.Server
         public Task ReportClientLog(string log)
         {
             Console.WriteLine("GameServer: client log of " + _user.Uid + ": " + log);
+            _server.ClientLogs.Add(Tuple.Create(_user.Uid, log));
             return new Done();
         }
 

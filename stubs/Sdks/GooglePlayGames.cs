@@ -1,4 +1,4 @@
-// Stand-in for Google Play Games (GooglePlayGames): there is no Play Games service, so sign-in answers "not signed in" through its callback.
+// Stand-in for Google Play Games (GooglePlayGames): sign-in goes to Unity's Social.localUser, as the activated platform's does, so it answers "not signed in" unless UnityEngine.Player.SocialUserId names a player.
 using System;
 
 namespace GooglePlayGames.BasicApi
@@ -43,7 +43,7 @@ namespace GooglePlayGames
 
         public void Authenticate(Action<bool> callback, bool silent)
         {
-            callback?.Invoke(false);
+            UnityEngine.Social.localUser.Authenticate(callback);
         }
 
         public void SignOut()

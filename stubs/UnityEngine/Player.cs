@@ -31,6 +31,10 @@ namespace UnityEngine
         // which points the game's hosts at this machine.
         public static Dictionary<string, string> UrlMap { get; } = new Dictionary<string, string>();
 
+        // The local player that sign-in (Social, and Play Games through it) signs in as: its id. Null, the default, is
+        // not signed in. Reset clears it.
+        public static string SocialUserId { get; set; }
+
         // When true, Frame sleeps so that frames take deltaTime of wall time.
         public static bool RealTime { get; set; }
 
@@ -125,6 +129,8 @@ namespace UnityEngine
             Time.Reset();
             PlayerPrefs.Unload();
             Resources.ClearCache();
+            SocialUserId = null;
+            Social.Reset();
         }
 
         internal static void Register(GameObject go)

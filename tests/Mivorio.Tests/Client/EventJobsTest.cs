@@ -6,6 +6,7 @@ using System.Numerics;
 using Akka.Interfaced;
 using Domain;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
 
@@ -250,6 +251,28 @@ namespace Mivorio.Tests
         }
 
         [Fact]
+        public void J33_SignedInTheChapterReachesItsLeaderboardAndAFinishedAchievementThePlatform()
+        {
+            using (var session = new ClientSession())
+            {
+                Player.SocialUserId = "player-1";
+                Run(session, SocialBindingProcessor.ProcessSocialBinding(SocialBindType.GooglePlayGame));
+                var board = LeaderBoardData.Table.GetSocialId(LeaderBoardType.Chapter);
+                var traveler = AchievementData.Table.GetAchievementDataList(AchievementType.Chapter).Single();
+                Assert.Equal(0, Social.Scores[board]);
+
+                // Half way there: Android takes only a finished achievement.
+                session.Send(G.MainContext.GmUser.RelocateTownByGm(1));
+                Assert.Equal(50, G.UserContext.Achievements[traveler.Id].GetProgress(traveler));
+                Assert.Equal(1, Social.Scores[board]);
+                Assert.Empty(Social.Progress);
+                session.Send(G.MainContext.GmUser.RelocateTownByGm(1));
+                Assert.Equal(2, Social.Scores[board]);
+                Assert.Equal(100, Social.Progress[traveler.SocialId]);
+            }
+        }
+
+        [Fact]
         public void J34_GmCommandsChangeTheCountersAndFinishTheTutorial()
         {
             using (var session = new ClientSession(GmLevel.Distributor))
@@ -269,6 +292,24 @@ namespace Mivorio.Tests
                 Assert.Null(session.Send(G.MainContext.GmUser.FinishTutorialByGm()).Exception);
                 Assert.False(G.UserContext.IsTutorial());
                 Assert.Equal(TutorialStep.Finished, steps.Single().Step);
+            }
+        }
+
+        [Fact]
+        public void J35_AGameMasterSignedInReportsTheAchievementsItLoads8sIntoGameScene()
+        {
+            using (var session = new ClientSession())
+            {
+                session.Server.ChangeUserContext(G.Uid, UserContextChangeReason.None, c => c.User.GmLevel = GmLevel.GameMaster);
+                Assert.True(Player.RunUntil(() => G.UserContext.User.GmLevel == GmLevel.GameMaster, 100, 0.01f));
+                Player.SocialUserId = "player-1";
+                Run(session, SocialBindingProcessor.ProcessSocialBinding(SocialBindType.GooglePlayGame));
+
+                SceneManager.LoadScene("GameScene");
+                Time.timeScale = 100;
+                Assert.True(Player.RunUntil(() => session.Server.ClientLogs.Count > 0, 1000, 0.01f));
+                Assert.Equal(G.Uid, session.Server.ClientLogs[0].Item1);
+                Assert.StartsWith("TryLoadAchievements count=0 success=True", session.Server.ClientLogs[0].Item2);
             }
         }
 

@@ -38,6 +38,37 @@ namespace Mivorio.Tests
         }
 
         [Fact]
+        public void SocialBindingBindsTheSignedInPlayerAndTellsASecondUserItIsBoundToAnother()
+        {
+            using (var session = new ClientSession())
+            {
+                BuildSceneWithMsgBox();
+                var loggedIn = session.Record<GeSocialLoggedIn>();
+                Player.SocialUserId = "player-1";
+                var done = false;
+                session.Owner.StartCoroutine(Run(SocialBindingProcessor.ProcessSocialBinding(SocialBindType.GooglePlayGame), () => done = true));
+                Assert.True(Player.RunUntil(() => done, 100));
+                Assert.Equal("player-1", G.MainContext.SocialGg);
+                Assert.Equal("player-1", loggedIn.Single().SocialId);
+                // The server's config holds it: the next login loads it.
+                Assert.Null(session.Login().Exception);
+                Assert.Equal("player-1", G.MainContext.SocialGg);
+
+                G.DevIid = Guid.NewGuid().ToString("N");
+                Assert.Null(session.Login().Exception);
+                done = false;
+                session.Owner.StartCoroutine(Run(SocialBindingProcessor.ProcessSocialBinding(SocialBindType.GooglePlayGame), () => done = true));
+                Assert.True(Player.RunUntil(() => G.UiManager.GetAlreadyOpenDialog<IfMsgBox>() != null, 100));
+                var box = G.UiManager.GetAlreadyOpenDialog<IfMsgBox>();
+                Assert.Equal(ResultCode.SocialBindingChanged.ToMessage(), box.transform.Find("MsgText").GetComponent<TextLocalizer>().Text);
+                box.transform.Find("Confirm/OkButton").GetComponent<Button>().onClick.Invoke();
+                Assert.True(Player.RunUntil(() => done, 100));
+                Assert.Null(G.MainContext.SocialGg);
+                Assert.Single(loggedIn);
+            }
+        }
+
+        [Fact]
         public void NicknameIsStoredForTheUser()
         {
             using (var session = new ClientSession())
