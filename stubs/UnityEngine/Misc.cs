@@ -318,14 +318,15 @@ namespace UnityEngine
         Escape = 27,
     }
 
-    // Nothing is pressed or touched.
+    // The touches are Player.Touches; no key is pressed.
     public static class Input
     {
-        public static int touchCount => 0;
+        public static int touchCount => Player.Touches.Count;
 
+        // Past the last touch the list's ArgumentOutOfRangeException is Unity's ArgumentException.
         public static Touch GetTouch(int index)
         {
-            throw new ArgumentException("Index out of bounds.");
+            return Player.Touches[index];
         }
 
         public static bool GetKeyUp(KeyCode key) => false;

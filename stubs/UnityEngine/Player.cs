@@ -34,6 +34,9 @@ namespace UnityEngine
         // When true, Frame sleeps so that frames take deltaTime of wall time.
         public static bool RealTime { get; set; }
 
+        // The fingers on the screen, as Input answers them: only a test's or a run's own call sets them.
+        public static List<Touch> Touches { get; } = new List<Touch>();
+
         // Set by Application.Quit; RunUntil stops.
         public static bool HasQuit { get; internal set; }
 
@@ -107,7 +110,7 @@ namespace UnityEngine
             }
         }
 
-        // Destroys the scene's objects and clears time and scenes, for tests. What is kept across scene loads
+        // Destroys the scene's objects and clears time, scenes and touches, for tests. What is kept across scene loads
         // (DontDestroyOnLoad) stays, as in one run of the player.
         public static void Reset()
         {
@@ -122,6 +125,7 @@ namespace UnityEngine
             _suspended = 0;
             ActiveScene = string.Empty;
             HasQuit = false;
+            Touches.Clear();
             Time.Reset();
             PlayerPrefs.Unload();
             Resources.ClearCache();
