@@ -1,5 +1,6 @@
-// Stand-in for the Facebook SDK (Facebook.Unity): it never finishes initialising and nobody is signed in; a login answers with an error through its callback.
+// Stand-in for the Facebook SDK (Facebook.Unity): Init completes at once; a login signs in as the local player UnityEngine.Player.SocialUserId names (with none, it answers an error through its callback) with a token of the stand-in's own.
 using System.Collections.Generic;
+using UnityEngine;
 
 namespace Facebook.Unity
 {
@@ -22,7 +23,13 @@ namespace Facebook.Unity
 
     public class AccessToken
     {
-        public static AccessToken CurrentAccessToken { get; }
+        internal AccessToken(string userId)
+        {
+            UserId = userId;
+            TokenString = "stand-in-token-" + userId;
+        }
+
+        public static AccessToken CurrentAccessToken { get; internal set; }
 
         public string UserId { get; }
         public string TokenString { get; }
@@ -30,25 +37,36 @@ namespace Facebook.Unity
 
     public static class FB
     {
-        public static bool IsInitialized { get; }
-        public static bool IsLoggedIn { get; }
+        public static bool IsInitialized { get; private set; }
+        public static bool IsLoggedIn => AccessToken.CurrentAccessToken != null;
 
         public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
         {
+            IsInitialized = true;
+            onInitComplete?.Invoke();
         }
 
+        // Signs in as the player Player.SocialUserId names; with none, nobody is signed in and the result is an error.
         public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
         {
-            callback?.Invoke(new LoginResult());
+            if (Player.SocialUserId != null)
+                AccessToken.CurrentAccessToken = new AccessToken(Player.SocialUserId);
+            callback?.Invoke(new LoginResult(Player.SocialUserId == null ? "Facebook is not available" : null));
         }
 
         public static void LogOut()
         {
+            AccessToken.CurrentAccessToken = null;
         }
 
         private class LoginResult : ILoginResult
         {
-            public string Error => "Facebook is not available";
+            public LoginResult(string error)
+            {
+                Error = error;
+            }
+
+            public string Error { get; }
             public bool Cancelled => false;
             public string RawResult => string.Empty;
         }

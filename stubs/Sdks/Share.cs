@@ -1,5 +1,5 @@
-// Stand-in for the share and gallery plugins (Stan's Assets SA.*, SPInstagram, SPShareUtility; NativeGallery): nothing to share to, and there is no photo gallery.
-using System;
+// Stand-in for the share and gallery plugins (Stan's Assets SA.*, SPInstagram, SPShareUtility; NativeGallery): nothing to share to; the gallery keeps each image it is given (no device here).
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace SA.Common.Pattern
@@ -30,9 +30,20 @@ public static class SPShareUtility
 
 public static class NativeGallery
 {
-    // The caller reports a failed save when this throws.
+    public struct SavedImage
+    {
+        public Texture2D Image;
+        public string Album;
+        public string FilenameFormatted;
+    }
+
+    private static readonly List<SavedImage> _savedImages = new List<SavedImage>();
+
+    // What SaveToGallery was given, in order, readable by a test or a run: there is no device gallery to show it.
+    public static IReadOnlyList<SavedImage> SavedImages => _savedImages;
+
     public static void SaveToGallery(Texture2D image, string album, string filenameFormatted)
     {
-        throw new NotSupportedException("There is no photo gallery here.");
+        _savedImages.Add(new SavedImage { Image = image, Album = album, FilenameFormatted = filenameFormatted });
     }
 }

@@ -69,6 +69,32 @@ namespace Mivorio.Tests
         }
 
         [Fact]
+        public void SocialBindingWithFacebookBindsTheSignedInPlayer()
+        {
+            using (var session = new ClientSession())
+            {
+                try
+                {
+                    var loggedIn = session.Record<GeSocialLoggedIn>();
+                    Player.SocialUserId = "fb-player-1";
+                    var done = false;
+                    session.Owner.StartCoroutine(Run(SocialBindingProcessor.ProcessSocialBinding(SocialBindType.Facebook), () => done = true));
+                    Assert.True(Player.RunUntil(() => done, 100));
+                    Assert.Equal("fb-player-1", G.MainContext.SocialFb);
+                    Assert.True(loggedIn.Single().IsFacebook);
+                    Assert.Equal("fb-player-1", loggedIn.Single().SocialId);
+                    // The server's config holds it: the next login loads it.
+                    Assert.Null(session.Login().Exception);
+                    Assert.Equal("fb-player-1", G.MainContext.SocialFb);
+                }
+                finally
+                {
+                    G.PelvarelSocial.TryLogoutFacebook();
+                }
+            }
+        }
+
+        [Fact]
         public void NicknameIsStoredForTheUser()
         {
             using (var session = new ClientSession())
