@@ -1,7 +1,8 @@
-// Stand-in for Google Mobile Ads (GoogleMobileAds.Api): there is no ad network, so no ad is ever loaded; a load fails through OnAdFailedToLoad.
+// Stand-in for Google Mobile Ads (GoogleMobileAds.Api): while UnityEngine.Player.AdsAvailable says the network has an ad (off by default), a load loads one and Show plays it (opening, started, rewarded, closed); otherwise a load fails through OnAdFailedToLoad.
 using System;
+using UnityEngine;
 
-#pragma warning disable CS0067 // The events of a shown ad are never raised: no ad is shown.
+#pragma warning disable CS0067 // OnAdLeavingApplication is never raised: the shown ad is never left for another app.
 
 namespace GoogleMobileAds.Api
 {
@@ -37,18 +38,39 @@ namespace GoogleMobileAds.Api
         public event EventHandler<Reward> OnAdRewarded;
         public event EventHandler<EventArgs> OnAdLeavingApplication;
 
+        private bool _loaded;
+
+        // A loaded ad is showable only while the network still has ads (the setting is cleared between tests).
         public bool IsLoaded()
         {
-            return false;
+            return _loaded && Player.AdsAvailable;
         }
 
         public void LoadAd(AdRequest request, string adUnitId)
         {
-            NextFrame.Post(() => OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "No ad available" }));
+            NextFrame.Post(() =>
+            {
+                _loaded = Player.AdsAvailable;
+                if (_loaded)
+                    OnAdLoaded?.Invoke(this, EventArgs.Empty);
+                else
+                    OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "No ad available" });
+            });
         }
 
+        // Plays the loaded ad to its end: the user watches it, is rewarded and closes it.
         public void Show()
         {
+            if (!IsLoaded())
+                return;
+            _loaded = false;
+            NextFrame.Post(() =>
+            {
+                OnAdOpening?.Invoke(this, EventArgs.Empty);
+                OnAdStarted?.Invoke(this, EventArgs.Empty);
+                OnAdRewarded?.Invoke(this, new Reward());
+                OnAdClosed?.Invoke(this, EventArgs.Empty);
+            });
         }
     }
 }

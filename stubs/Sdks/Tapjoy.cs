@@ -1,13 +1,14 @@
-// Stand-in for the Tapjoy SDK (TapjoyUnity): it never connects and has no content; a connect or content request fails through its event.
+// Stand-in for the Tapjoy SDK (TapjoyUnity): Connect succeeds; while UnityEngine.Player.AdsAvailable says the network has content (off by default), a placement's content request succeeds with content ready and ShowContent shows it and then dismisses it; otherwise a content request fails through its event.
 using System;
+using UnityEngine;
 
-#pragma warning disable CS0067 // The events of a connection or of shown content are never raised.
+#pragma warning disable CS0067 // The connect-failure, user-id and video events are never raised: connecting succeeds, the user id goes nowhere and the content has no video.
 
 namespace TapjoyUnity
 {
     public static class Tapjoy
     {
-        public static bool IsConnected { get; }
+        public static bool IsConnected { get; private set; }
 
         public static event Action OnConnectSuccess;
         public static event Action OnConnectFailure;
@@ -19,7 +20,11 @@ namespace TapjoyUnity
 
         public static void Connect(string sdkKey)
         {
-            NextFrame.Post(() => OnConnectFailure?.Invoke());
+            NextFrame.Post(() =>
+            {
+                IsConnected = true;
+                OnConnectSuccess?.Invoke();
+            });
         }
 
         public static void SetDebugEnabled(bool enable)
@@ -54,6 +59,7 @@ namespace TapjoyUnity
     public class TJPlacement
     {
         private readonly string _name;
+        private bool _contentAvailable;
 
         public static event Action<TJPlacement> OnRequestSuccess;
         public static event Action<TJPlacement, string> OnRequestFailure;
@@ -81,16 +87,38 @@ namespace TapjoyUnity
 
         public void RequestContent()
         {
-            NextFrame.Post(() => OnRequestFailure?.Invoke(this, "No content available"));
+            NextFrame.Post(() =>
+            {
+                _contentAvailable = Player.AdsAvailable;
+                if (_contentAvailable)
+                {
+                    OnRequestSuccess?.Invoke(this);
+                    OnContentReady?.Invoke(this);
+                }
+                else
+                {
+                    OnRequestFailure?.Invoke(this, "No content available");
+                }
+            });
         }
 
+        // Content is available only while the network still has content (the setting is cleared between tests).
         public bool IsContentAvailable()
         {
-            return false;
+            return _contentAvailable && Player.AdsAvailable;
         }
 
+        // Shows the content and the user dismisses it.
         public void ShowContent()
         {
+            if (!IsContentAvailable())
+                return;
+            _contentAvailable = false;
+            NextFrame.Post(() =>
+            {
+                OnContentShow?.Invoke(this);
+                OnContentDismiss?.Invoke(this);
+            });
         }
     }
 }

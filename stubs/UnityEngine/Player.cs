@@ -35,6 +35,10 @@ namespace UnityEngine
         // not signed in. Reset clears it.
         public static string SocialUserId { get; set; }
 
+        // Whether the ad networks (Google Mobile Ads, Tapjoy) have something to show. Off, the default, an ad load or a
+        // content request fails and nothing loaded stays showable. Only a test's or a run's own call sets it; Reset clears it.
+        public static bool AdsAvailable { get; set; }
+
         // When true, Frame sleeps so that frames take deltaTime of wall time.
         public static bool RealTime { get; set; }
 
@@ -114,7 +118,7 @@ namespace UnityEngine
             }
         }
 
-        // Destroys the scene's objects and clears time, scenes, touches and sign-in, for tests. What is kept across scene loads
+        // Destroys the scene's objects and clears time, scenes, touches, sign-in and ads, for tests. What is kept across scene loads
         // (DontDestroyOnLoad) stays, as in one run of the player.
         public static void Reset()
         {
@@ -134,6 +138,7 @@ namespace UnityEngine
             PlayerPrefs.Unload();
             Resources.ClearCache();
             SocialUserId = null;
+            AdsAvailable = false;
             Social.Reset();
         }
 

@@ -1,3 +1,4 @@
+#define UNITY_ANDROID // This build is the Android one (BuildConfig.IsAndroid): the ad unit id is the placement's Android one.
 using UnityEngine;
 using System;
 using GoogleMobileAds.Api;

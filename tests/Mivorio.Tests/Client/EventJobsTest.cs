@@ -140,12 +140,12 @@ namespace Mivorio.Tests
                 Assert.Equal(carnival.Data.RewardList[0].Reward.Gem, gems.Single().Delta);
                 Assert.Equal(UserContextChangeReason.StopCarnival, gems.Single().Reason);
 
-                // No ad network answers here, so the doubled reward is never asked for.
+                // The ad networks have nothing to show, so the doubled reward is never asked for.
                 var bonus = false;
                 G.PelvarelEsManager.DoShowRewardedAd("carnival", () => bonus = true);
-                Player.Frame(0.01f);
+                Assert.True(Player.RunUntil(() => ShownMessage() != null, 1000, 0.01f));
                 Assert.False(bonus);
-                Assert.Equal(StringBagHelper.Translate("#sb(ShowAdFailed)"), ShownMessage());
+                Assert.Equal(StringBagHelper.Translate("#sb(NoAvailableAd)"), ShownMessage());
             }
         }
 

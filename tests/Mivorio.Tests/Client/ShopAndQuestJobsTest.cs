@@ -108,24 +108,45 @@ namespace Mivorio.Tests
         }
 
         [Fact]
-        public void J17FreeGemsForAnAdShowTheAdFailureAndNeverAskForTheReward()
+        public void J17TheFreeGemButtonShowsTheNoAdMessageWithNoAdAndGrantsTheFreeGemsAfterAnAd()
         {
             using (var session = new ClientSession())
             {
                 BuildMsgBoxScene();
-                var gem = G.UserContext.User.Gem;
-                var rewarded = false;
+                var shop = BuildShopDialog();
+                var gems = session.Record<GeGemChanged>();
+                var version = G.UserContext.GetVersion();
 
-                G.PelvarelEsManager.DoShowRewardedAd("freegem", () =>
-                {
-                    rewarded = true;
-                    G.User.GiveFreeAdsReward();
-                });
-                Player.Frame(0.01f);
+                // The ad networks have nothing to show: the message, and nothing is asked.
+                shop.ShowFreeAds(Vector3.zero);
+                Assert.True(Player.RunUntil(() => G.UiManager.GuiDialogRoot.GetComponentInChildren<IfMsgBox>() != null, 1000, 0.01f));
                 var msgBox = G.UiManager.GuiDialogRoot.GetComponentInChildren<IfMsgBox>();
-                Assert.Equal("#sb(ShowAdFailed)", msgBox.transform.Find("MsgText").GetComponent<TextLocalizer>().Text);
-                Assert.False(rewarded);
-                Assert.Equal(gem, G.UserContext.User.Gem);
+                Assert.Equal("#sb(NoAvailableAd)", msgBox.transform.Find("MsgText").GetComponent<TextLocalizer>().Text);
+                Assert.Equal(version, G.UserContext.GetVersion());
+
+                Player.AdsAvailable = true;
+                shop.ShowFreeAds(Vector3.zero);
+                Assert.True(Player.RunUntil(() => gems.Count > 0, 1000, 0.01f));
+                Assert.Equal(GameConst.Data.FreeAdsGem, gems.Single().Delta);
+                Assert.Equal(UserContextChangeReason.FreeAdsReward, gems.Single().Reason);
+                Assert.InRange(G.MainContext.C2S(DateTime.UtcNow) - G.UserContext.GetLastFreeAdsTime(), TimeSpan.FromMinutes(-1), TimeSpan.FromMinutes(1));
+            }
+        }
+
+        [Fact]
+        public void TheShopAnnouncementRunsItsCallbackOnceAfterItsContentIsDismissed()
+        {
+            using (var session = new ClientSession())
+            {
+                Player.AdsAvailable = true;
+                var calls = 0;
+
+                // Completed, the callback's one result, comes only from the content's dismissal; the
+                // next content is requested after it.
+                G.PelvarelEsManager.DoShowAnnouncement("storelaunch", () => calls++);
+                Assert.True(Player.RunUntil(() => calls > 0, 1000, 0.01f));
+                Player.RunUntil(() => false, 10, 0.01f);
+                Assert.Equal(1, calls);
             }
         }
 
@@ -255,6 +276,21 @@ namespace Mivorio.Tests
                 Assert.Equal(QuestState.Ready, G.UserContext.TimeQuest.State);
                 Assert.Equal(questData.Id + 1, G.UserContext.TimeQuest.DataId);
             }
+        }
+
+        // The shop dialog as far as its Awake looks it up (its prefab is an engine asset): the close
+        // button, each category's tab buttons and the Normal tab's ticket count.
+        private static IfShopDialog BuildShopDialog()
+        {
+            var shop = new GameObject("ShopDialog", typeof(RectTransform));
+            StartJobTest.Child(shop.transform, "CloseButton", typeof(Button));
+            foreach (ShopCategoryType category in Enum.GetValues(typeof(ShopCategoryType)))
+            {
+                StartJobTest.Child(shop.transform, $"TabButtons/{category}/OffButton", typeof(Button));
+                StartJobTest.Child(shop.transform, $"TabButtons/{category}/OnButton", typeof(Button));
+            }
+            StartJobTest.Child(shop.transform, "TabButtons/Normal/TicketCount/Text", typeof(Text));
+            return shop.AddComponent<IfShopDialog>();
         }
 
         // GameScene's UI as far as a message box needs it: the GUI hierarchy, the scene driver

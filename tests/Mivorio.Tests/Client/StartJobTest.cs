@@ -18,7 +18,7 @@ namespace Mivorio.Tests
     [Collection("Client")]
     public class StartJobTest
     {
-        private static GameObject Child(Transform parent, string path, params Type[] components)
+        internal static GameObject Child(Transform parent, string path, params Type[] components)
         {
             foreach (var name in path.Split('/'))
             {
