@@ -1,4 +1,4 @@
-// Stand-in for the game server: listens on 127.0.0.1, keeps users in memory and answers each request through the Domain rules.
+// Stand-in for the game server: listens on 127.0.0.1, keeps users and fun events in memory, answers each request through the Domain rules and kicks a user's earlier session on a second login.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -38,6 +38,8 @@ namespace Mivorio.Server
         private readonly Dictionary<string, int> _uidByIid = new Dictionary<string, int>();
         private readonly Dictionary<int, User> _users = new Dictionary<int, User>();
         private readonly List<Connection> _connections = new List<Connection>();
+        private readonly Dictionary<int, TrackableFunEvent> _funEvents = new Dictionary<int, TrackableFunEvent>();
+        private readonly Dictionary<int, MiniGameRankData> _miniGameRankings = new Dictionary<int, MiniGameRankData>();
         private TcpListener _listener;
         private int _lastActorId = UserLoginActorId;
 
@@ -135,6 +137,58 @@ namespace Mivorio.Server
         {
             lock (_lock)
                 Track(_users[uid].Context, reason, change);
+        }
+
+        // For a test's or a run's own call: starts the fun event id as funEvent, changes it if it
+        // runs, or stops it when funEvent is null, and sends the change to every logged-in user.
+        public void ChangeFunEvent(int id, TrackableFunEvent funEvent)
+        {
+            lock (_lock)
+            {
+                var list = funEvent != null ? new List<TrackableFunEvent> { funEvent } : null;
+                var running = _funEvents.ContainsKey(id);
+                if (funEvent != null)
+                    _funEvents[id] = funEvent;
+                else
+                    _funEvents.Remove(id);
+                foreach (var user in _users.Values.Where(u => u.Observer != null))
+                    user.Observer.FunEventChange(running ? null : list, running ? list : null, funEvent == null ? new List<int> { id } : null);
+            }
+        }
+
+        // The running fun events, which a user gets as added at its login.
+        internal List<TrackableFunEvent> FunEvents
+        {
+            get { return _funEvents.Values.ToList(); }
+        }
+
+        // The user's earlier session, if it is still connected, is told Kicked(DuplicatedLogin)
+        // and its channel is closed.
+        internal void KickEarlierSession(User user)
+        {
+            var observer = user.Observer as InterfacedObserver;
+            var connection = observer != null ? observer.Channel as Connection : null;
+            lock (_connections)
+            {
+                if (_connections.Contains(connection) == false)
+                    return;
+            }
+            user.Observer.Kicked(KickReason.DuplicatedLogin);
+            connection.Close();
+        }
+
+        // The users ranked by their best score in the mini game, best first from rank 1, under a
+        // version that goes up whenever the ranking changes.
+        internal MiniGameRankData MiniGameRanking(int dataId)
+        {
+            var rankers = _users.Values.Where(u => u.Context != null && u.Context.MiniGameScores.ContainsKey(dataId))
+                                .OrderByDescending(u => u.Context.MiniGameScores[dataId].Score)
+                                .Select((u, i) => new MiniGameRanker { Uid = u.Uid, Score = u.Context.MiniGameScores[dataId].Score, Rank = i + 1, UserName = u.Context.User.UserName })
+                                .ToList();
+            MiniGameRankData ranking;
+            if (_miniGameRankings.TryGetValue(dataId, out ranking) == false || ranking.RankerList.SequenceEqual(rankers) == false)
+                _miniGameRankings[dataId] = ranking = new MiniGameRankData { DataId = dataId, Version = (ranking != null ? ranking.Version : 0) + 1, RankerList = rankers };
+            return ranking;
         }
 
         // What TrackerLock does for a rule: the changes made by change are sent as one, under reason.

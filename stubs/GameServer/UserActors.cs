@@ -1,6 +1,7 @@
-// Stand-in for the game server: the login gateway and the user actor, each request handed to the TrackableUserContext rule that holds it.
+// Stand-in for the game server: the login gateway and the user actor, each request handed to the TrackableUserContext rule that holds it; a login kicks the user's earlier session and gets the running fun events, and rankings come from the server's users.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Numerics;
 using Akka.Interfaced;
@@ -86,15 +87,20 @@ namespace Mivorio.Server
             return Load(observer);
         }
 
-        // The login time is set before the observer is attached: it travels in the answer.
+        // The login time is set before the observer is attached: it travels in the answer. An
+        // earlier session of the user still connected is kicked; the running fun events follow.
         public Task<Tuple<TrackableUserServerConfig, TrackableUserContext>> Load(IUserEventObserver observer)
         {
             if (_user.Context == null)
                 throw new ResultException(ResultCode.UserNotExist);
 
+            _server.KickEarlierSession(_user);
             _user.Observer = null;
             Context.SetLoginTime();
             _user.Observer = observer;
+            var funEvents = _server.FunEvents;
+            if (funEvents.Count > 0)
+                observer.FunEventChange(funEvents, null, null);
             return Result(Tuple.Create(_user.Config, Context));
         }
 
@@ -231,8 +237,16 @@ namespace Mivorio.Server
             return Result(Tuple.Create((int)ResultCode.Ok, result));
         }
 
-        // Rankings are the mini game manager's, which the stand-in does not keep: no rank data.
-        public Task<Tuple<int, byte[]>> GetMiniGameRankData(int dataId, int cachedVersion) => Result(Tuple.Create((int)ResultCode.Ok, (byte[])null));
+        // The server's ranking of the game, or an empty array when the client's cached version is current.
+        public Task<Tuple<int, byte[]>> GetMiniGameRankData(int dataId, int cachedVersion)
+        {
+            var ranking = _server.MiniGameRanking(dataId);
+            if (ranking.Version == cachedVersion)
+                return Result(Tuple.Create((int)ResultCode.Ok, new byte[0]));
+            var stream = new MemoryStream();
+            new DomainProtobufSerializer().Serialize(stream, ranking);
+            return Result(Tuple.Create((int)ResultCode.Ok, stream.ToArray()));
+        }
 
         public Task<int> ClearMiniGameStartTime() => Apply(() => Context.ClearMiniGameStartTime());
 

@@ -99,7 +99,7 @@ namespace Mivorio.Tests
         /// <summary>
         /// The channels of every login are closed while the frame loop runs, so the client handles
         /// their close in this session (with no scene, ApplicationComponent.HandleChannelClose logs a
-        /// NullReferenceException at G.UiManager).
+        /// NullReferenceException at G.UiManager). A kick's reason, which the client keeps, is cleared.
         /// </summary>
         public void Dispose()
         {
@@ -110,6 +110,7 @@ namespace Mivorio.Tests
             UnityEngine.Object.Destroy(Owner.gameObject);
             Player.Frame(0.01f);
             G.Communicator = null;
+            G.ApplicationComponent.SetKickReason(KickReason.None);
             G.MainContext = new MainContext();
             G.DevIid = null;
             Server.Dispose();

@@ -4,7 +4,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
 using Akka.Interfaced;
+using Akka.Interfaced.SlimSocket;
+using Akka.Interfaced.SlimSocket.Client;
+using Akka.Interfaced.SlimSocket.Client.TcpChannel;
 using Domain;
+using Newtonsoft.Json;
+using PelvarelLib.GameData;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -218,6 +223,60 @@ namespace Mivorio.Tests
         }
 
         [Fact]
+        public void J29_TheRankingListsTheUsersByTheirBestScoreAndItsVersionAnswersNothingNew()
+        {
+            using (var session = new ClientSession())
+            {
+                var data = MiniGameData.Table.TryGet(1);
+                Func<string, int, int> play = (name, score) =>
+                {
+                    session.Send(G.User.SetNickname(name));
+                    var start = session.Send(G.User.StartMiniGame(data.Id, false));
+                    Assert.Null(session.Send(G.User.StopMiniGame(start.Result.Item2, score)).Exception);
+                    return G.Uid;
+                };
+                var first = play("Mayor", 300);
+                G.DevIid = Guid.NewGuid().ToString("N");
+                Assert.Null(session.Login().Exception);
+                var second = play("Baker", 500);
+
+                // Nothing cached: the dialog asks with version 0.
+                var answer = session.Send(G.User.GetMiniGameRankData(data.Id, 0));
+                var ranking = new MiniGameRankData();
+                ranking.Decode(answer.Result.Item2, new DomainProtobufSerializer());
+                Assert.Equal(data.Id, ranking.DataId);
+                Assert.Equal(new[] { Tuple.Create(second, 500L, 1, "Baker"), Tuple.Create(first, 300L, 2, "Mayor") },
+                             ranking.RankerList.Select(r => Tuple.Create(r.Uid, r.Score, r.Rank, r.UserName)));
+                var again = session.Send(G.User.GetMiniGameRankData(data.Id, ranking.Version));
+                Assert.Empty(again.Result.Item2);
+            }
+        }
+
+        [Fact]
+        public void J30_APromotionStartedOnTheServerReachesTheClientAndALaterLoginUntilItStops()
+        {
+            using (var session = new ClientSession())
+            {
+                var param = new FePromotion.ParamData { Title = "Spring fair", Message = "Gems for every visitor", Icon = "IC_Gem", ExternalLink = "https://mivorio.example/fair", EndTime = DateTime.UtcNow.AddDays(7) };
+                var promotion = new TrackableFunEvent { Id = 7, Type = "Promotion", StartTime = DateTime.UtcNow.AddHours(-1), EndTime = param.EndTime, Param = JsonConvert.SerializeObject(param, GameDataJsonSerializerSettings.Value) };
+                Func<FePromotion.ParamData> shown = () => G.MainContext.GetFunEventAffectors(typeof(FePromotion)).Select(a => ((FePromotion.Affector)a).GetParamData()).SingleOrDefault();
+
+                session.Server.ChangeFunEvent(promotion.Id, promotion);
+                Assert.True(Player.RunUntil(() => shown() != null, 1000, 0.01f));
+                Assert.Equal(new[] { param.Title, param.Message, param.Icon, param.ExternalLink }, new[] { shown().Title, shown().Message, shown().Icon, shown().ExternalLink });
+                Assert.Equal(param.EndTime, shown().EndTime);
+
+                // Another device logs in: it gets the running promotion at its login.
+                G.DevIid = Guid.NewGuid().ToString("N");
+                Assert.Null(session.Login().Exception);
+                Assert.Equal(param.Title, shown().Title);
+
+                session.Server.ChangeFunEvent(promotion.Id, null);
+                Assert.True(Player.RunUntil(() => shown() == null, 1000, 0.01f));
+            }
+        }
+
+        [Fact]
         public void J30_GiftsPutInOnTheServerReachThePostBoxAndAreTakenOneThenAll()
         {
             using (var session = new ClientSession())
@@ -348,8 +407,12 @@ namespace Mivorio.Tests
             }
         }
 
-        [Fact]
-        public void J36_QuitLogsOutAndAClosedChannelTellsWhyAndGoesBackToLogoScene()
+        /// <summary>
+        /// A logged-in client with the scene's GUI whose channel close shows why: the reason is
+        /// shown until the player closes it, then the client goes back to LogoScene and clears its
+        /// context.
+        /// </summary>
+        private static void AssertClosedChannelTellsWhyAndGoesBackToLogoScene(ResultCode reason, Action<ClientSession> close)
         {
             var scenes = new List<string>();
             Action<string> loading = scenes.Add;
@@ -359,18 +422,10 @@ namespace Mivorio.Tests
                 using (var session = new ClientSession())
                 {
                     BuildGuiWithMessageBox();
-
-                    // Quitting the app: RunUntil stops after Application.Quit, so frames run by hand.
-                    Application.Quit();
-                    for (var i = 0; i < 200 && G.UserContext.User.LastLogoutTime == DateTime.MinValue; i++)
-                        Player.Frame(0.01f);
-                    Assert.NotEqual(DateTime.MinValue, G.UserContext.User.LastLogoutTime);
-
-                    // The server closes the channel: the reason is shown until the player closes it.
-                    session.Server.Dispose();
+                    close(session);
                     for (var i = 0; i < 200 && ShownMessage() == null; i++)
                         Player.Frame(0.01f);
-                    Assert.Equal(ResultCode.UseLimitation.ToMessage(), ShownMessage());
+                    Assert.Equal(reason.ToMessage(), ShownMessage());
                     Assert.Empty(scenes);
                     G.UiManager.GetLastModalHandle().Dialog.transform.Find("Confirm/OkButton").GetComponent<Button>().onClick.Invoke();
                     for (var i = 0; i < 20 && scenes.Count == 0; i++)
@@ -383,6 +438,42 @@ namespace Mivorio.Tests
             {
                 Player.SceneLoading -= loading;
             }
+        }
+
+        [Fact]
+        public void J36_QuitLogsOutAndAClosedChannelTellsWhyAndGoesBackToLogoScene()
+        {
+            AssertClosedChannelTellsWhyAndGoesBackToLogoScene(ResultCode.UseLimitation, session =>
+            {
+                // Quitting the app: RunUntil stops after Application.Quit, so frames run by hand.
+                Application.Quit();
+                for (var i = 0; i < 200 && G.UserContext.User.LastLogoutTime == DateTime.MinValue; i++)
+                    Player.Frame(0.01f);
+                Assert.NotEqual(DateTime.MinValue, G.UserContext.User.LastLogoutTime);
+
+                // The server closes the channel.
+                session.Server.Dispose();
+            });
+        }
+
+        [Fact]
+        public void J36_ASecondLoginOfTheDeviceKicksTheFirstWithItsReasonBackToLogoScene()
+        {
+            AssertClosedChannelTellsWhyAndGoesBackToLogoScene(ResultCode.UseOtherSide, session =>
+            {
+                // The same device logs in again over a channel of its own, as LoginProcessor does;
+                // the server closes the channel at its end.
+                var communicator = UnityCommunicatorFactory.Create();
+                communicator.ChannelFactory.PacketSerializer = PacketSerializer.CreatePacketSerializer<DomainProtobufSerializer>();
+                var channelType = new TcpClientChannelType { AddressTag = "UserLoginGateway", ConnectEndPoint = session.EndPoint };
+                communicator.ChannelFactory.RegisterChannelType(channelType);
+                var channel = communicator.CreateByName(channelType.Name);
+                Assert.Null(session.Send(channel.ConnectAsync()).Exception);
+                var login = session.Send(channel.CreateRef<UserLoginRef>().Login(G.Iid));
+                Assert.Equal(G.Uid, login.Result.Item1);
+                var observer = communicator.ObserverRegistry.Create<IUserEventObserver>(new MainContext());
+                Assert.Null(session.Send(((UserInitiatorRef)login.Result.Item2).Load(observer)).Exception);
+            });
         }
     }
 }

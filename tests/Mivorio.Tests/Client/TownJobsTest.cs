@@ -50,10 +50,8 @@ namespace Mivorio.Tests
                 Assert.True(Player.RunUntil(() => done, 100));
                 Assert.Equal("player-1", G.MainContext.SocialGg);
                 Assert.Equal("player-1", loggedIn.Single().SocialId);
-                // The server's config holds it: the next login loads it.
-                Assert.Null(session.Login().Exception);
-                Assert.Equal("player-1", G.MainContext.SocialGg);
 
+                var iid = G.DevIid;
                 G.DevIid = Guid.NewGuid().ToString("N");
                 Assert.Null(session.Login().Exception);
                 done = false;
@@ -65,6 +63,12 @@ namespace Mivorio.Tests
                 Assert.True(Player.RunUntil(() => done, 100));
                 Assert.Null(G.MainContext.SocialGg);
                 Assert.Single(loggedIn);
+
+                // The server's config holds it: the device's next login loads it (and kicks its
+                // first session, still connected here).
+                G.DevIid = iid;
+                Assert.Null(session.Login().Exception);
+                Assert.Equal("player-1", G.MainContext.SocialGg);
             }
         }
 
