@@ -305,20 +305,7 @@ namespace Mivorio.Tests
 
             var prefab = Resources.Load<GameObject>("Prefab/Ui/MsgBoxDialog");
             foreach (var path in new[] { "CaptionText", "MsgText", "Question/YesButton", "Question/NoButton", "Confirm/OkButton" })
-            {
-                var parent = prefab.transform;
-                foreach (var name in path.Split('/'))
-                {
-                    var child = parent.Find(name);
-                    if (child == null)
-                    {
-                        child = new GameObject(name, typeof(RectTransform)).transform;
-                        child.SetParent(parent, false);
-                    }
-                    parent = child;
-                }
-                parent.gameObject.AddComponent(path.EndsWith("Button") ? typeof(Button) : typeof(TextLocalizer));
-            }
+                StartJobTest.Child(prefab.transform, path, path.EndsWith("Button") ? typeof(Button) : typeof(TextLocalizer));
             prefab.AddComponent<IfMsgBox>();
         }
     }
