@@ -19,7 +19,7 @@ namespace Domain
                 case IsoContryCode.KR:
                     return Language.Korean;
                 // Spanish
-                case IsoContryCode.AM:
+                case IsoContryCode.AR:
                 case IsoContryCode.BO:
                 case IsoContryCode.CL:
                 case IsoContryCode.CO:
