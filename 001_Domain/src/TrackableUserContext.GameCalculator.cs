@@ -364,8 +364,8 @@ namespace Domain
                     return data.UpgradeCost;
 
                 var refLevelValue = data.UpgradeCostRefValueByLevel / 100d;
-                var refPowLevelValue = new BigInteger(Math.Pow(refLevelValue, level - 2));
-                return MathZ.CutHighDigit(data.UpgradeCost * refPowLevelValue, 4);
+                var refPowLevelValue = Math.Pow(refLevelValue, level - 2);
+                return MathZ.CutHighDigit(new BigInteger((double)data.UpgradeCost * refPowLevelValue), 4);
             }
 
             private BigInteger CalcTownBuildingUpgradeCostFinal(TownBuildingData data, BigInteger prevCost, int costDiscountPercent)
