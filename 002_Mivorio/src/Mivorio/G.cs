@@ -312,7 +312,7 @@ namespace Mivorio
 
 		public static IEnumerator WaitForUserContextChanged(int version)
 		{
-			if (MainContext.UserContext.GetVersion() < version)
+			while (MainContext.UserContext.GetVersion() < version)
 			{
 				yield return null;
 			}
