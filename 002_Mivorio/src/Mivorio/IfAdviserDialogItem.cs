@@ -148,6 +148,7 @@ namespace Mivorio
                 });
             } else {
                 _messageText.Text = "#sb(NotFoundYet)";
+                foreach (var icon in _adviserGroupIcons) icon.gameObject.SetActive (false);
             }
 
             _selectedGo.SetActive(G.UserContext.IsAssignedAdviser(_dataId));
