@@ -198,15 +198,14 @@ namespace Mivorio
                 }
                 BigInteger proceedsSecSum = BigInteger.Zero;
                 // When the site shortens production time, the buffed time is used as the divisor
-                // and the buffed proceeds as the dividend. That proceeds value stays zero unless
-                // the site buff is a proceeds buff, so the per-second figure is then zero.
+                // and the base proceeds as the dividend.
                 if (bpBuffProductTime != 0)
                 {
                     // Income per second is income per cycle divided by cycle time, done in integer
                     // math by scaling both by 100. Example: 500 per cycle at 2.5 s gives
                     // 500*100/250 = 200 per second. A production time that rounds to zero
                     // hundredths would divide by zero.
-                    proceedsSecSum = bpBuffProceedsSec * 100 / (BigInteger)(Mathf.RoundToInt(bpBuffProductTime * 100));
+                    proceedsSecSum = proceedsSec * 100 / (BigInteger)(Mathf.RoundToInt(bpBuffProductTime * 100));
                 }
                 else
                 {
@@ -345,6 +344,7 @@ namespace Mivorio
             if (isShowBuffFx)
             {
                 _constructBuffFx.gameObject.SetActive(true);
+                _constructBuffFx.transform.DOKill();
                 _constructBuffFx.transform.DOLocalRotate(new UnityEngine.Vector3(0, 0, -360), 4, RotateMode.FastBeyond360).SetLoops(-1).SetEase(Ease.Linear);
             }
             else
