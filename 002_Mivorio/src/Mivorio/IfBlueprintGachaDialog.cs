@@ -202,8 +202,15 @@ namespace Mivorio
 			for ( var grade = result.OldEvGrade; grade <= result.NewEvGrade; ++grade )
 			{
 				gachaItem.BuildingImage.sprite = G.ResourceManager.Load<Sprite>( buildingData.GetImagePath( grade ) );
-				// Adds grade-many icon copies under EvTf on each pass; nothing here removes
-				// earlier copies.
+				// Adds grade-many icon copies under EvTf on each pass after removing the copies
+				// from earlier passes.
+				foreach ( Transform child in gachaItem.EvTf )
+				{
+					if ( child.gameObject != gachaItem.EvIconGo )
+					{
+						Destroy( child.gameObject );
+					}
+				}
 				for ( var i = 0; i < grade; ++i )
 				{
 					G.ResourceManager.Instantiate( gachaItem.EvIconGo, gachaItem.EvTf );
@@ -277,8 +284,9 @@ namespace Mivorio
 					delegate
 					{
 						_afterBuildingImageBack.DOFade( 1, 0.5f );
-						// Infinite loop; this tween is never killed here and keeps spinning across
-						// later upgrades.
+						// Infinite loop; the spin of an earlier upgrade is killed first, so later
+						// upgrades do not stack their spins.
+						_afterBuildingImageBack.transform.DOKill();
 						_afterBuildingImageBack.transform.DOLocalRotate( new Vector3( 0, 0, -360 ), 4.0f, RotateMode.WorldAxisAdd ).SetEase( Ease.Linear ).SetLoops( -1 );
 					}
 				)
