@@ -135,13 +135,13 @@ namespace Mivorio {
 			yield return t.WaitHandle;
 			UiManager.HideWaitDialog(true);
 			
-			// A server error is shown, but the doubled animation below still plays once the
-			// message box closes.
+			// A server error is shown, and the doubled animation below is skipped.
 			if (t.Exception != null) {
 				var re = t.Exception as Domain.ResultException;
 				if (re != null) {
 					yield return IfMsgBox.ShowMsgBox(re.ResultCode).WaitForHide();
 				}
+				yield break;
 			}
 
 			// Display only: the doubled amount is not written back to _reward0Box.
