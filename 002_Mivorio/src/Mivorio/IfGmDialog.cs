@@ -257,10 +257,10 @@ namespace Mivorio
             quizDataList.Sort((d0, d1) => { return d0.Id.CompareTo(d1.Id); });
 
             var startIndex = 0;
-            // An unknown startId starts from the first quiz. A known Id that is not a quiz gives
-            // -1 from FindIndex, and indexing at -1 throws.
+            // An unknown startId starts from the first quiz, and so does a known Id that is not
+            // a quiz.
             if (Domain.TalkData.Table.ContainsKey(startId))
-                startIndex = quizDataList.FindIndex(d => d.Id == startId);
+                startIndex = Mathf.Max(0, quizDataList.FindIndex(d => d.Id == startId));
             for (int i = startIndex; i < quizDataList.Count; ++i) {
                 var talkData = quizDataList[i];
                 var param = new IfQuizDialog.Param() {
