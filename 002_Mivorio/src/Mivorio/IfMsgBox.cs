@@ -39,9 +39,9 @@ namespace Mivorio
 
 			msgBox._yesButton.onClick.AddListener(() =>
 			{
-				// Hide(true) passes a bool, not a QuestionResult, so the cast in the callback
-				// above would fail if one were given.
-				msgBox.Hide(true);
+				// OK reports Yes as a QuestionResult, so the cast in the callback above
+				// always succeeds.
+				msgBox.HideWithResult(QuestionResult.Yes);
 			});
 
 			G.SoundManager.PlaySfx("Sound/Sfx/Alert");
