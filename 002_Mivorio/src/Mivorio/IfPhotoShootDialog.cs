@@ -302,6 +302,7 @@ namespace Mivorio
 
 					// The message is stored trimmed once editing ends, and that stored value is
 					// what the album save passes on.
+					_cardMessage = string.Empty;
 					cardMessageInputField.onEndEdit.AddListener((text) => {
 						_cardMessage = text.Trim();
 					});
