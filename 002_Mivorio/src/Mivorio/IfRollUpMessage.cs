@@ -31,11 +31,12 @@ namespace Mivorio
 
         public void Show(string iconPath, string text, Color fontColor, Color? shadowColor = null, Color? outlineColor = null, float heightOffset = 0.0f)
         {
-            // With no icon path the icon object is deactivated. Nothing here turns it back on, so
-            // it stays off for later uses of this object.
+            // With no icon path the icon object is deactivated. An icon path turns it back on
+            // for later uses of this object.
             if (!string.IsNullOrEmpty(iconPath))
             {
                 _icon.sprite = G.ResourceManager.Load<Sprite>(iconPath);
+                _icon.gameObject.SetActive(true);
             }
             else
             {
