@@ -368,8 +368,9 @@ namespace Mivorio
                 yield break;
             }
 
-            // Refresh runs right after the call returns, without waiting for the user context to
-            // change as accept and reward do.
+            // Waits until the user context reflects the server change at t.Result, as accept and
+            // reward do, because Refresh reads that context.
+            yield return G.WaitForUserContextChanged(t.Result);
             Refresh();
         }
     }
