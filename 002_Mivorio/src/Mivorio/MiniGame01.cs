@@ -337,7 +337,7 @@ namespace Mivorio
                 return;
             }
 
-            Vector3 goalPos = _basket.transform.position;
+            Vector3 goalPos = _basket.transform.localPosition;
             float yDiff = eventData.position.y - eventData.pressPosition.y;
             // A vertical move under 10 pixels is not taken as a flick, and the item stays held.
             if (Mathf.Abs(yDiff) < 10.0f)
