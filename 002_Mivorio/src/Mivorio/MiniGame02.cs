@@ -436,6 +436,7 @@ namespace Mivorio
             while (true)
             {
                 CreateReadyBlock();
+                CheckReadyBlocksGameOver();
                 yield return ProcessGameInternal();
                 if (MiniGameContext.IsStop || MiniGameContext.IsContinue)
                 {
@@ -835,6 +836,31 @@ namespace Mivorio
             return true;
         }
         
+        private void CheckReadyBlocksGameOver()
+        {
+            var gameOver = true;
+            // The game is over only when no remaining block fits anywhere. Blocks that cannot be
+            // placed are dimmed to half alpha. With no blocks left the loop does not run and the
+            // game ends, but after a placement CreateReadyBlock always refills the list first.
+            foreach (var rb in _readyBlocks)
+            {
+                var putable = false;
+                for (var iy = 0; iy < BoardSize; iy++)
+                {
+                    for (var ix = 0; ix < BoardSize; ix++)
+                    {
+                        if (CanPutReadyBlock(rb, ix, iy))
+                        {
+                            putable = true;
+                            gameOver = false;
+                        }
+                    }
+                }
+                rb.SetAlpha(putable ? 1.0f : 0.5f);
+            }
+            _isGameOver = gameOver;
+        }
+
         private bool IsValidPos(int x, int y)
         {
             return x >= 0 && x < BoardSize && y >= 0 && y < BoardSize;
@@ -909,27 +935,7 @@ namespace Mivorio
             }
 
             //GameOver Check
-            var gameOver = true;
-            // The game is over only when no remaining block fits anywhere. Blocks that cannot be
-            // placed are dimmed to half alpha. With no blocks left the loop does not run and the
-            // game ends, but after a placement CreateReadyBlock always refills the list first.
-            foreach (var rb in _readyBlocks)
-            {
-                var putable = false;
-                for (var iy = 0; iy < BoardSize; iy++)
-                {
-                    for (var ix = 0; ix < BoardSize; ix++)
-                    {
-                        if (CanPutReadyBlock(rb, ix, iy))
-                        {
-                            putable = true;
-                            gameOver = false;
-                        }
-                    }
-                }
-                rb.SetAlpha(putable ? 1.0f : 0.5f);
-            }
-            _isGameOver = gameOver;
+            CheckReadyBlocksGameOver();
             _lastPutTime = DateTime.Now;
             G.SoundManager.PlaySfx("Sound/SfxMiniGame02/BlockPut");
             return true;
