@@ -77,6 +77,7 @@ namespace Mivorio
 				// The rect is truncated to ints, so a rect at 10.7 starts copying at pixel 10.
 				Graphics.CopyTexture(viewportTexture, 0, 0, (int)_rect.xMin, (int)_rect.yMin, (int)_rect.width, (int)_rect.height, texture, 0, 0, 0, 0);
 				texture.Apply();
+				Destroy(viewportTexture);
 				Texture = texture;
 
 				_camera = null;
