@@ -139,9 +139,9 @@ namespace Mivorio
             // Removes surrogate code units, so any character outside the Basic Multilingual Plane
             // changes the length and counts as emoji.
             string stage2 = Regex.Replace(text, "\\p{Cs}", string.Empty);
-            // string.Replace matches this text literally, so it only has an effect when the exact
-            // text occurs.
-            string stage3 = stage2.Replace("/[←-⇿]|[☀-⛿]|[✀-➿]|[\u3000-〿]|[ἰ0-ὤF]|[Ὠ0-ὯF]/g", string.Empty);
+            // Removes common symbol characters (arrows, miscellaneous symbols, dingbats and CJK
+            // symbols) from the Basic Multilingual Plane.
+            string stage3 = Regex.Replace(stage2, "[←-⇿]|[☀-⛿]|[✀-➿]|[\u3000-〿]", string.Empty);
             if (stage3.Length != len)
             {
                 return true;
