@@ -302,11 +302,13 @@ namespace Mivorio
 
         IEnumerator ProcessUpgradePlayBuilding(UcPlayBuilding playBuilding, int siteIndex)
         {
-            // The +N gain message is computed optimistically from Level-1 against Level, before
-            // the server has replied.
+            // The +N gain message is computed optimistically from Level against the level being
+            // bought, before the server has replied.
             int prevEvGrade = G.UserContext.GetBuildingStat(DataId).EvGrade;
-            BigInteger prevProceeds = G.UserContext.Calculator.GetTownBuildingProceeds(playBuilding.Data, playBuilding.Level - 1, prevEvGrade);
-            BigInteger curProceeds = G.UserContext.Calculator.GetTownBuildingProceeds(playBuilding.Data, playBuilding.Level, prevEvGrade);
+            int upgradeInfoLevel = GetUpgradeCost(playBuilding).Item2;
+            int nextLevel = G.MainContext.BuildingUpgradeUnit == BuildingUpgradeUnitType.Upgrade ? upgradeInfoLevel : playBuilding.Level + upgradeInfoLevel;
+            BigInteger prevProceeds = G.UserContext.Calculator.GetTownBuildingProceeds(playBuilding.Data, playBuilding.Level, prevEvGrade);
+            BigInteger curProceeds = G.UserContext.Calculator.GetTownBuildingProceeds(playBuilding.Data, nextLevel, prevEvGrade);
 
             GameObject rmGo = Pooled.SpawnUi("RollUpMessage", _upgradeButton.transform).gameObject;
             IfRollUpMessage ifRm = rmGo.GetComponent<IfRollUpMessage>();
