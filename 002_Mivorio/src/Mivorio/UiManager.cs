@@ -180,10 +180,11 @@ namespace Mivorio
 
         private UiDialogHandle ShowModalInternal(UiDialog dialog, bool isPrefab, ModalOption option, object param)
         {
-			// Keeps an AlwaysLastSibling dialog above this one. This assumes the new dialog is
-			// currently the last child, so minus one puts it just under the previous last.
+			// Keeps an AlwaysLastSibling dialog above this one. The new dialog is made the last
+			// child first, so minus one puts it just under the previous last.
 			if (_modalList.Count(modal => (modal.Option & ModalOption.AlwaysLastSibling) != 0) > 0)
 			{
+				dialog.gameObject.transform.SetAsLastSibling();
 				dialog.gameObject.transform.SetSiblingIndex(dialog.gameObject.transform.GetSiblingIndex() -1);
 			}
 			else
