@@ -70,7 +70,7 @@ namespace Pelvarel
         public void TrackIapPurchase(string storeSpecificId, string currency, decimal price, string transactionId)
         {
             Dictionary<string, string> eventValues = new Dictionary<string, string>();
-            eventValues.Add(PelvarelEsInAppEvents.ParameterName.REVENUE, price.ToString());
+            eventValues.Add(PelvarelEsInAppEvents.ParameterName.REVENUE, price.ToString(System.Globalization.CultureInfo.InvariantCulture));
             eventValues.Add(PelvarelEsInAppEvents.ParameterName.CONTENT_ID, storeSpecificId);
             eventValues.Add(PelvarelEsInAppEvents.ParameterName.CURRENCY, currency);
             eventValues.Add(PelvarelEsInAppEvents.ParameterName.QUANTITY, "1");
