@@ -28,6 +28,7 @@ namespace Pelvarel
         private Dictionary<string, TjPlacementObj> _tjPlacementMap;
         private bool _isInitialized = false;
         private Action<AdShowResult.T> _resultCallback;
+        private TjPlacementObj _pendingShowObj;
 
         public EsTapjoy() { }
 
@@ -184,12 +185,14 @@ namespace Pelvarel
                 // Otherwise the request success handler shows the content once it arrives.
                 if (tjPlacementObj.TjPlacement.IsContentAvailable()) {
                     tjPlacementObj.TjPlacement.ShowContent();
+                    _pendingShowObj = null;
                     _resultCallback = resultCallback;
                 } else { // no content
                     if (!tjPlacementObj.IsRequestContent) {
                         RequestContent(tjPlacementObj);
-                        _resultCallback = resultCallback;
                     }
+                    _pendingShowObj = tjPlacementObj;
+                    _resultCallback = resultCallback;
                 }
             } else { // no placement
                 if (resultCallback != null) {
@@ -254,7 +257,8 @@ namespace Pelvarel
 
             // A callback pending here means a show is waiting on this load. It is either shown now
             // or the wait is ended with FailNoAvailableAd.
-            if (_resultCallback != null) {
+            if (_resultCallback != null && tjPlacementObj != null && tjPlacementObj == _pendingShowObj) {
+                _pendingShowObj = null;
                 if (tjPlacementObj.TjPlacement.IsContentAvailable()) {
                     tjPlacementObj.TjPlacement.ShowContent();
                 } else {
@@ -271,7 +275,8 @@ namespace Pelvarel
                 tjPlacementObj.IsRequestContent = false;
             }
 
-            if (_resultCallback != null) {
+            if (_resultCallback != null && tjPlacementObj != null && tjPlacementObj == _pendingShowObj) {
+                _pendingShowObj = null;
                 _resultCallback(AdShowResult.T.FailNoAvailableAd);
                 _resultCallback = null;
             }
