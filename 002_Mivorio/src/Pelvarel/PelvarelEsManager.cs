@@ -276,6 +276,7 @@ public class PelvarelEsManager : MonoBehaviour
                 {
                     continue;
                 }
+                break;
             }
             else
             {
