@@ -132,14 +132,15 @@ public class PelvarelSocial : MonoBehaviour
             {
                 // Only IOS: add timeout
                 var remainTimeout = arg.IOSTimeout;
-                // IsConnectingBusy stays true after a timeout, and the Game Center callback checks
-                // it. A late success after callback(false) can therefore still overwrite arg.
+                // IsConnectingBusy is cleared after a timeout, and the Game Center callback checks
+                // it, so a late result after callback(false) is ignored.
                 while ( IsConnectingBusy )
                 {
                     yield return null;
                     remainTimeout -= Time.deltaTime;
                     if ( remainTimeout < 0.0f )
                     {
+                        IsConnectingBusy = false;
                         callback(false);
                         break;
                     }
