@@ -149,6 +149,8 @@ namespace Mivorio.Tests
             Assert.Equal(2, user.PlayBuildings[0].Level);
             Assert.Equal(50, user.User.Gold);
             Assert.Equal(ResultCode.InvalidRequest, Fails(user, () => user.UpgradePlayBuilding(1, BuildingUpgradeUnitType.One)));
+            // Each level past the second costs 115% of the one before: level 4 costs 100 * 1.15^2.
+            Assert.Equal(132, user.Calculator.GetTownBuildingUpgradeCost(user.PlayBuildings[0].Data, 4));
         }
 
         [Fact]

@@ -147,6 +147,13 @@ namespace Mivorio.Tests
                 Assert.True(Player.RunUntil(() => calls > 0, 1000, 0.01f));
                 Player.RunUntil(() => false, 10, 0.01f);
                 Assert.Equal(1, calls);
+
+                // A show asked for while the next content is still being requested runs once it
+                // has arrived.
+                G.PelvarelEsManager.DoShowAnnouncement("storelaunch", () => calls++);
+                Assert.True(Player.RunUntil(() => calls > 1, 1000, 0.01f));
+                G.PelvarelEsManager.DoShowAnnouncement("storelaunch", () => calls++);
+                Assert.True(Player.RunUntil(() => calls > 2, 1000, 0.01f));
             }
         }
 

@@ -105,6 +105,9 @@ namespace Mivorio.Tests
             {
                 // TownManager opens the nickname dialog while the name is empty.
                 Assert.True(string.IsNullOrEmpty(G.UserContext.User.UserName));
+                // The dialog refuses a symbol such as a sun, as it refuses emoji.
+                Assert.True(StringHelper.CheckEmoji("Mayor\u2600"));
+                Assert.False(StringHelper.CheckEmoji("Mayor"));
                 var set = session.Send(G.User.SetNickname("Mayor"));
                 Assert.Null(set.Exception);
                 Assert.Equal("Mayor", G.UserContext.User.UserName);
@@ -182,6 +185,10 @@ namespace Mivorio.Tests
                 Assert.Equal(25, G.UserContext.PlayBuildings[0].Level);
                 Assert.Equal(new[] { -oneCost, -bigCost }, gold.Select(e => e.Delta));
                 Assert.Equal(0, G.UserContext.User.Gold);
+
+                // The button reads the new level only once the context has the answer's version.
+                var wait = G.WaitForUserContextChanged(G.UserContext.GetVersion() + 1);
+                Assert.True(wait.MoveNext() && wait.MoveNext());
             }
         }
 
