@@ -183,9 +183,9 @@ namespace Mivorio
                 BigInteger proceedsSecPlus = G.UserContext.Calculator.GetTownBuildingProceedsPlus(buildingData, level, ownEvGrade);
                 float bpBuffProductTime = 0;
                 BigInteger bpBuffProceedsSec = BigInteger.Zero;
-                // (TownBuildingGroupType)99 is compared as a value meaning no special site group;
-                // site buffs apply only when the site's group matches this building's group.
-                if (_parent.SpecialSiteGroupType != (TownBuildingGroupType)99 && _parent.SpecialSiteGroupType == buildingData.GroupType)
+                // TownBuildingGroupType.Error means no special site group; site buffs apply only
+                // when the site's group matches this building's group.
+                if (_parent.SpecialSiteGroupType != TownBuildingGroupType.Error && _parent.SpecialSiteGroupType == buildingData.GroupType)
                 {
                     if (_parent.SpecialSiteBuffType == BuffType.CircleChangeProductTime) // 생산시간 버프
                     {
@@ -333,7 +333,7 @@ namespace Mivorio
             bool isShowBuffFx = false;
             if (isConstructDialogOpen)
             {
-                // Unlike the stat buff above, this check has no test against 99, and an adviser
+                // Unlike the stat buff above, this check has no test against Error, and an adviser
                 // buff for the group also turns on the spinning effect.
                 if (_parent.SpecialSiteGroupType == buildingData.GroupType || _parent.IsExistAdviserBuffGroupType(buildingData.GroupType))
                 {
