@@ -8,10 +8,10 @@ namespace Mivorio.Server
     public static class Program
     {
         // From the repository root: dotnet run --project stubs/GameServer -- [--port 0]
-        // [--data 002_Mivorio/Resources/GameData] [--gm-level None]
+        // [--data Mivorio/Resources/GameData] [--gm-level None]
         public static int Main(string[] args)
         {
-            var settings = new GameServerSettings { GameDataPath = "002_Mivorio/Resources/GameData" };
+            var settings = new GameServerSettings { GameDataPath = "Mivorio/Resources/GameData" };
             for (var i = 0; i + 1 < args.Length; i += 2)
             {
                 switch (args[i])

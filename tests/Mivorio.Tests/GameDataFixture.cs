@@ -8,12 +8,12 @@ using Newtonsoft.Json.Linq;
 namespace Mivorio.Tests
 {
     /// <summary>
-    /// The shipped game data (002_Mivorio/Resources/GameData), loaded once per test run through the
+    /// The shipped game data (Mivorio/Resources/GameData), loaded once per test run through the
     /// Domain's own loader, and users started on it the way the server starts them.
     /// </summary>
     public static class GameData
     {
-        public static readonly string Folder = Path.Combine(FindRepoRoot(), "002_Mivorio", "Resources", "GameData");
+        public static readonly string Folder = Path.Combine(FindRepoRoot(), "Mivorio", "Resources", "GameData");
 
         private static readonly Lazy<List<string>> _readNames = new Lazy<List<string>>(Load);
 

@@ -12,7 +12,7 @@ namespace GameDataWriter
     /// Reads every &lt;TypeName&gt;.json of this folder with the client's GameDataJsonSerializer (a table is an
     /// array of rows, any other data set one object) and writes ../GameData/&lt;TypeName&gt;.bytes with the
     /// Domain's protobuf type model, the form the game data loader reads.
-    /// Run: dotnet run --project 002_Mivorio/Resources/GameDataSource
+    /// Run: dotnet run --project Mivorio/Resources/GameDataSource
     /// </summary>
     public static class Program
     {
