@@ -1477,7 +1477,9 @@ namespace Domain
             {
                 if (maxWorkingTime < buildingProceedsCycle)
                 {
-                    KeepPlayBuilding(ref playBuilding, DateTime.UtcNow, isPenalty);
+                    playBuilding = playBuilding.Clone();
+                    if (KeepPlayBuilding(ref playBuilding, DateTime.UtcNow, isPenalty))
+                        PlayBuildings[siteIndex] = playBuilding;
                     return;
                 }
 

@@ -135,6 +135,14 @@ namespace Mivorio.Tests
             Assert.Equal(10 * 50, user.PlayBuildings[0].KeepAmount);
             Assert.Equal(500, user.HarvestPlayBuilding(0, DateTime.UtcNow));
             Assert.False(user.PlayBuildings[0].IsFull);
+
+            // A penalty check before the cycle count keeps half of what was made, and reports it.
+            var reasons = new List<UserContextChangeReason>();
+            user.ContextChanged += (version, tracker, reason, tag) => reasons.Add(reason);
+            GameData.Age(user, TimeSpan.FromSeconds(30));
+            user.CheckMaxProceeds(0, true);
+            Assert.Equal(UserContextChangeReason.CheckMaxProceeds, reasons.Single());
+            Assert.Equal(6 * 50 / 2, user.PlayBuildings[0].KeepAmount);
         }
 
         [Fact]
