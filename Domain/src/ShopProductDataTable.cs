@@ -20,7 +20,7 @@ namespace Domain
         /// Maps a building id in slot 0 back to its shop product id, turning picked buildings into
         /// products.
         /// </summary>
-        private Dictionary<int, int> _invTownDataIdToShopProductId;
+        private volatile Dictionary<int, int> _invTownDataIdToShopProductId;
 
         /// <summary>
         /// 카테고리별 상점 상품 데이터 리스트입니다.
@@ -95,11 +95,11 @@ namespace Domain
         {
             // Double-checked initialization: the second test inside the lock keeps two racing
             // threads from both building the picker.
-            if (!_picker.IsInitialized())
+            if (_invTownDataIdToShopProductId == null)
             {
                 lock (_picker)
                 {
-                    if (!_picker.IsInitialized())
+                    if (_invTownDataIdToShopProductId == null)
                     {
                         // Only slot 0 of each blueprint row feeds the picker; slots 1 and 2 are
                         // ignored here.
